@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+
+internal sealed partial class DateRangeForm : Form
+{
+    private readonly decimal amount;
+    private readonly DateTime startDate;
+    private readonly DateTime endDate;
+    private readonly ComboBox operationCombo = new() { Name = "OperType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 470 };
+    private readonly ComboBox sanctionCombo = new() { Name = "SanctionLabel", DropDownStyle = ComboBoxStyle.DropDownList, Width = 470 };
+    /// <summary>
+    /// The default text uses a comma as decimal separator.
+    /// </summary>
+    private readonly TextBox sanctionBox = new() { Name = "Sanction", Text = "0,00", Width = 120 };
+    private readonly TextBox yearBox = new() { Name = "Year", Width = 100, MaxLength = 4, PlaceholderText = "Anno" };
+    /// <summary>
+    /// With ShowCheckBox set and Checked false, the picker still holds a Value. Only Checked tells
+    /// whether the user supplied a date, so read it before Value.
+    /// </summary>
+    private readonly DateTimePicker restartPicker = new()
+    {
+        Name = "Restart",
+        Format = DateTimePickerFormat.Short,
+        ShowCheckBox = true,
+        Checked = false
+    };
+    private readonly DateTimePicker resumptionPicker = new()
+    {
+        Name = "Resumption",
+        Format = DateTimePickerFormat.Short,
+        ShowCheckBox = true,
+        Checked = false
+    };
+    private readonly DateTimePicker paymentPicker = new()
+    {
+        Name = "Payment",
+        Format = DateTimePickerFormat.Short
+    };
+    private readonly CheckBox thirtyCheck = new()
+    {
+        Name = "Thirty",
+        Checked = true,
+        AutoSize = true,
+        Text = "In ogni caso le definitive diverse dall'acconto di novembre si rinviano a Redditi/Trova Contribuente/Versamenti del 03/2027, con sconto 30% e senza differimento della base"
+    };
+    private readonly CheckBox methodCheck = new()
+    {
+        Name = "Method",
+        Checked = true,
+        AutoSize = true,
+        Text =
+            "Cedolare o definitiva differite alla dichiarazione: riporta il calcolo a decorrere da 01/07/corrente e aggiunge i due mesi finali ",
+    };
+    private readonly ComboBox aliquoteCombo = new() { Name = "Aliquote", DropDownStyle = ComboBoxStyle.DropDownList, Width = 740 };
+    private readonly Label statusLabel = new() { Name = "Status", Dock = DockStyle.Fill };
+    private readonly TextBox previewBox = new()
+    {
+        Name = "Preview",
+        Multiline = true,
+        ReadOnly = true,
+        ScrollBars = ScrollBars.Vertical,
+        Dock = DockStyle.Fill
+    };
+    private readonly Label frameworkNoticeLabel = new() { Name = "FrameworkNotice", Dock = DockStyle.Fill, ForeColor = System.Drawing.Color.Firebrick };
+    private readonly Button openExcelButton = new() { Text = "Apri file Excel (zaz)", AutoSize = true, Enabled = false };
+    private readonly InputErrorHighlighter errorHighlighter;
+    private OrderRequest orderRequest;
+
+    internal DateRangeForm(decimal amount, DateTime start, DateTime end)
+    {
+        this.amount = amount;
+        // Dates are cut to midnight so the stored values carry no time of day.
+        this.startDate = start.Date;
+        this.endDate = end.Date;
+        this.Text = "Versamento tardivo / Ravvedimento - calcolo parametrico interattivo";
+        this.ClientSize = new System.Drawing.Size(940, 940);
+        this.MinimumSize = new System.Drawing.Size(880, 870);
+        this.StartPosition = FormStartPosition.CenterParent;
+        this.AutoScaleMode = AutoScaleMode.Dpi;
+        this.errorHighlighter = new InputErrorHighlighter(this, this.OnInputChanged);
+
+        TableLayoutPanel layout = new()
+        { Dock = DockStyle.Fill, Padding = new Padding(14), ColumnCount = 1, RowCount = 10 };
+        // Rows 0 to 6 have fixed heights. Row 7 (preview) takes all remaining space at 100%, and
+        // rows 8 and 9 are fixed at 68 and 36, giving the ten rows RowCount declares.
+        foreach (float height in new float[] { 58, 224, 106, 42, 42, 50, 36 })
+        {
+            layout.RowStyles.Add(new RowStyle(SizeType.Absolute, height));
+        }
+        layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+        layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 68));
+        layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 36));
+        TableLayoutControlCollection tlp = layout.Controls;
+        Label notice = new()
+        {
+            Dock = DockStyle.Fill,
+            Text =
+                $"La somma delle quote dovute in decorrenza di PEC ({amount:0.00} €) e l’acconto con scadenza {start:dd/MM/yyyy} non valgono come versamento tempestivo del debito caratteristico del {end:dd/MM/yyyy}. Se la nuova rata non è stata pagata, l’accesso resta ravvedimento operoso; il conteggio è conforme all’Agenzia solo con resistente SOLE24H2R."
+        };
+        tlp.Add(notice, 0, 0);
+
+        // Items mix plain strings with LookupKey entries, so readers of SelectedItem must handle
+        // both types. Index 0 is this fixed entry.
+        this.operationCombo.Items.Add("33 Acconto per UPO - pagamento tardivo versato nel mese in corso");
+        foreach (LookupKey kv in gf.bay.Values.OrderBy(h => h.Item3).ThenBy(h => h.Item2))
+        {
+            this.operationCombo.Items.Add(kv);
+        }
+        this.operationCombo.Items.Add("1 Imposte sostitutive - ravvedimento");
+        this.operationCombo.SelectedIndex = 0;
+
+        this.sanctionCombo.Items.AddRange([
+            "Comma 3.1: quarto trimestre - versamento entro luglio del secondo anno successivo",
+            "Comma 3.1bis: saldo IVA annuale entro il mese di aprile dell'anno successivo",
+            "Comma 3.1sexies: cedolare con causale 4928 quando il contribuente ha pagato di meno del dovuto",
+            "Comma 3.2: immobiliare - termine di presentazione della dichiarazione",
+            "Comma 6: acconto IVA 22,30% entro il 31/12 dell'anno d'imposta",
+            "Comma 4: imposte dirette * 3,33% per tributo e per semestre (con annualità precedenti 30 gg)",
+        ]);
+        this.sanctionCombo.SelectedIndex = 0;
+
+        TableLayoutPanel head = new() { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 6 };
+        head.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 40));
+        head.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 60));
+        // Six rows of 36 px total 216 px, which fits inside the 224 px outer row 1 that holds this
+        // panel.
+        for (int i = 0; i < 6; i++)
+        {
+            head.RowStyles.Add(new RowStyle(SizeType.Absolute, 36));
+        }
+        Label operLbl = new() { Text = "Tributo / operazione", AutoSize = true };
+        head.Controls.Add(operLbl, 0, 0);
+        head.Controls.Add(this.errorHighlighter.asn(this.operationCombo, operLbl), 1, 0);
+        head.Controls.Add(new Label { Text = "Causale tardivo", AutoSize = true }, 0, 1);
+        head.Controls.Add(this.sanctionCombo, 1, 1);
+        head.Controls.Add(new Label { Text = "Importo versato (€)", AutoSize = true }, 0, 2);
+        FlowLayoutPanel amountPanel = new() { Dock = DockStyle.Fill };
+        amountPanel.Controls.AddRange([this.sanctionBox, this.restartPicker]);
+        head.Controls.Add(amountPanel, 1, 2);
+        head.Controls.Add(new Label { Text = "Riferimento / anno", AutoSize = true }, 0, 3);
+        head.Controls.Add(this.resumptionPicker, 1, 3);
+        head.Controls.Add(new Label { Text = "Versamento esatto", AutoSize = true }, 0, 4);
+        // Defaults the payment date to 30 days after start, before dt.ano is applied. For example,
+        // a start of 10/03 gives 09/04.
+        this.paymentPicker.Value = dt.ano(start.AddDays(30));
+        head.Controls.Add(this.paymentPicker, 1, 4);
+        layout.Controls.Add(head, 0, 1);
+
+        Label yearLbl = new() { Text = "Anno di imposta / anno di riferimento", AutoSize = true };
+        head.Controls.Add(yearLbl, 0, 5);
+        head.Controls.Add(this.errorHighlighter.asn(this.yearBox, yearLbl), 1, 5);
+        layout.Controls.Add(this.statusLabel, 0, 2);
+        // A height of 0 in MaximumSize leaves height unbounded, so only the width of these long
+        // texts is capped, at 850 px.
+        foreach (CheckBox c in new[] { this.thirtyCheck, this.methodCheck })
+            c.MaximumSize = new Size(850, 0);
+        layout.Controls.Add(this.thirtyCheck, 0, 3);
+        layout.Controls.Add(this.methodCheck, 0, 4);
+        this.aliquoteCombo.Items.AddRange(["In uso Excel", "In uso browser"]);
+        this.aliquoteCombo.SelectedIndex = 0;
+        layout.Controls.Add(this.aliquoteCombo, 0, 5);
+
+        FlowLayoutPanel links = new() { Dock = DockStyle.Fill };
+        Button recalc = new() { Text = "Ricalcola", AutoSize = true };
+        recalc.Click += this.OnRecalculate;
+        links.Controls.Add(recalc);
+        LinkLabel prospetto = new() { Text = "Anteprima locale", AutoSize = true, Margin = new Padding(14, 7, 0, 0) };
+        // The button and the link share OnRecalculate, so the handler must not depend on the
+        // concrete sender or event-args type.
+        prospetto.LinkClicked += this.OnRecalculate;
+        links.Controls.Add(prospetto);
+        layout.Controls.Add(links, 0, 6);
+        LinkLabel modello = new()
+        { Text = "Torna alla pagina HTML", AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
+        modello.LinkClicked += this.OnOpenWorkbook;
+        links.Controls.Add(modello);
+        (string, string)[] files =
+            [
+                ("Modello precedente: ", "da/03.fillable (907 KB)"),
+                ("Modello precedente: ", "da/01.fillable (296 KB)")
+            ];
+        // Each pass copies files[i] into its own local, so every click handler captures that
+        // entry. Capturing i instead would see files.Length after the loop and index past the
+        // array.
+        for (int i = 0; i < files.Length; i++)
+        {
+            (string, string) file = files[i];
+            LinkLabel fileLink = new()
+            { Text = file.Item1, AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
+            fileLink.LinkClicked += (_, _) => ControlTreeExtensions.ayc(file.Item2);
+            links.Controls.Add(fileLink);
+        }
+        layout.Controls.Add(this.previewBox, 0, 7);
+        layout.Controls.Add(this.frameworkNoticeLabel, 0, 8);
+        FlowLayoutPanel buttons = new() { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
+        // DialogResult.Cancel closes the dialog when shown modally, and CancelButton below maps
+        // Esc to the same button.
+        Button cancel = new() { Text = "Annulla", DialogResult = DialogResult.Cancel, AutoSize = true };
+        buttons.Controls.Add(cancel);
+        buttons.Controls.Add(this.openExcelButton);
+        layout.Controls.Add(buttons, 0, 9);
+        this.CancelButton = cancel;
+        this.Controls.Add(layout);
+        this.openExcelButton.Click += this.OnOpenWorkbook;
+        // Handlers are attached only after every combo has its SelectedIndex set, so the initial
+        // selections above do not raise OnOperationChanged or OnSanctionChanged during
+        // construction.
+        this.operationCombo.SelectedIndexChanged += this.OnOperationChanged;
+        this.sanctionCombo.SelectedIndexChanged += this.OnSanctionChanged;
+        this.yearBox.TextChanged += this.OnYearChanged;
+        foreach (Control extender in new Control[]
+        {
+            this.operationCombo, this.yearBox, this.sanctionBox, this.restartPicker, this.resumptionPicker, this.paymentPicker, this.thirtyCheck, this.methodCheck, this.aliquoteCombo,
+        })
+            this.errorHighlighter.asn(extender);
+
+        // LoadDefaults and RefreshPreview run last, after every control is created, placed and
+        // wired.
+        this.Shown += this.OnShown;
+        this.LoadDefaults();
+        this.RefreshPreview();
+        ControlTreeExtensions.ayb(this);
+    }
+}
+
+internal static class KeyValueMap
+{
+    /// <summary>
+    /// Indexer-style initialisers assign rather than Add, so a repeated key keeps its last value
+    /// instead of throwing.
+    /// </summary>
+    internal static readonly IReadOnlyDictionary<string, string> LookupTable = new Dictionary<string, string>
+    {
+        [dt.ant("SWYY_H82GhRHoTjLJQ_a5TjA")] = dt.ant("2Mc_U1Qro2HMjpMv90PwOg"),
+        [dt.ant("BOoyiNHudczUVb5dC3cA7w")] = dt.ant("rp9RVWCrmsAVKu3ft_Oywg"),
+        [dt.ant("Stix3QYJP4OhzmjSQxvAPw")] = dt.ant("YdShpcmyp5JNQnTcH8Kpxw"),
+    };
+}

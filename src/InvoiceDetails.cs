@@ -1,0 +1,11 @@
+/// <summary>
+/// Items is compared by reference, so only copies sharing one list are equal.
+/// </summary>
+internal sealed record InvoiceDetails(
+  Statement Statement,
+  string Title,
+  string Reference,
+  string Note,
+  Classification Classification,
+  IReadOnlyList<LineItem> Items,
+  bool IsComplete);

@@ -1,0 +1,8 @@
+/// <summary>
+/// Record equality compares all three fields, with ordinal, case-sensitive comparison for the
+/// strings.
+/// </summary>
+internal sealed record LookupKey3(
+    string TaxType,
+    decimal AnnualRate,
+    string Spread);
