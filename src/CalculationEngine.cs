@@ -18,4 +18,13 @@ static class FormattingHelpers
 	{
 		public System.Globalization.CultureInfo FormatCulture;
 	}
+
+	/// <summary>
+	/// The income tax balance of a year falls due on 30 June (16 June before 2020), moved to the
+	/// next working day.
+	/// </summary>
+	internal static DateTime DueDateForYear(int year)
+	{
+		return dt.ano(new DateTime(year, 6, year < 2020 ? 16 : 30));
+	}
 }

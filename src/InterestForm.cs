@@ -8,7 +8,7 @@ public sealed partial class InterestForm : Form
     /// <summary>
     /// Lazy iterator, so coverage errors are thrown on first enumeration, not at the call.
     /// </summary>
-    private static IEnumerable<InterestAccrual> EnumeratePeriods(
+    internal static IEnumerable<InterestAccrual> EnumeratePeriods(
         DateTime dueDate,
         DateTime paymentDate,
         List<RateSpan> rates,
@@ -111,4 +111,51 @@ public sealed partial class InterestForm : Form
             }
         }
     }
+
+    /// <summary>
+    /// Days from one date to another, both ends counted: 1 to 31 January gives 31.
+    /// </summary>
+    internal static int DaysBetween(DateTime from, DateTime to)
+    {
+        return (int)(to.Date - from.Date).TotalDays + 1;
+    }
+}
+
+/// <summary>
+/// An annual rate in force from one date to another, both included.
+/// </summary>
+internal sealed class RateSpan
+{
+    public DateTime From { get; set; }
+    public DateTime To { get; set; }
+    public decimal AnnualRate { get; set; }
+}
+
+/// <summary>
+/// The interest of one period at one rate.
+/// </summary>
+internal sealed class InterestAccrual
+{
+    public DateTime From { get; set; }
+    public DateTime To { get; set; }
+    public int Days { get; set; }
+    public decimal AnnualRate { get; set; }
+    public decimal Amount { get; set; }
+}
+
+/// <summary>
+/// No rate covers the dates from First to Last.
+/// </summary>
+internal sealed class CoverageGapException : Exception
+{
+    internal CoverageGapException(DateTime first, DateTime last)
+        : base($"Nessun tasso copre il periodo dal {first:dd/MM/yyyy} al {last:dd/MM/yyyy}.")
+    {
+        First = first;
+        Last = last;
+    }
+
+    internal DateTime First { get; }
+
+    internal DateTime Last { get; }
 }

@@ -6,6 +6,6 @@ internal sealed record InvoiceDetails(
   string Title,
   string Reference,
   string Note,
-  Classification Classification,
+  EligibilityOutcome Classification,
   IReadOnlyList<LineItem> Items,
   bool IsComplete);

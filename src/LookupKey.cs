@@ -51,7 +51,7 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
 
     public override string ToString()
     {
-        return cji() + TextLookup.bmz(1156150939) + yg();
+        return GetCode() + TextLookup.bmz(1156150939) + Item2;
     }
 
     public static bool operator !=(LookupKey? left, LookupKey? right)
@@ -119,4 +119,18 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
             && EqualityComparer<string>.Default.Equals(suffix, other.suffix)
             && validFrom == other.validFrom;
     }
+
+    /// <summary>
+    /// Only keys of exactly this type compare equal.
+    /// </summary>
+    private Type cev => typeof(LookupKey);
+
+    /// <summary>
+    /// The F24 tax code.
+    /// </summary>
+    internal string GetCode() => code;
+
+    internal string Item2 => description;
+
+    internal string Item3 => category;
 }

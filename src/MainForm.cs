@@ -28,4 +28,92 @@ static class ControlTreeExtensions
 			}
 		}
 	}
+	/// <summary>
+	/// One theme pass over the control tree: every control gets an accessible name from its text
+	/// when it has none, so screen readers announce it.
+	/// </summary>
+	internal static void ApplyAccessibilityTheme(Control root)
+	{
+		foreach (Control control in EnumerateControls(root))
+		{
+			if (string.IsNullOrEmpty(control.AccessibleName) && !string.IsNullOrEmpty(control.Text))
+			{
+				control.AccessibleName = control.Text;
+			}
+		}
+	}
+}
+
+/// <summary>
+/// The main window: the inputs the calculation windows take, and a button for each window.
+/// </summary>
+internal sealed class MainForm : Form
+{
+	internal readonly ComboBox codeBox = new ComboBox { Dock = DockStyle.Fill };
+
+	internal readonly TextBox amountBox = new TextBox { Dock = DockStyle.Fill, Text = "1000" };
+
+	internal readonly DateTimePicker startPicker = new DateTimePicker { Format = DateTimePickerFormat.Short, Dock = DockStyle.Fill };
+
+	internal readonly DateTimePicker endPicker = new DateTimePicker { Format = DateTimePickerFormat.Short, Dock = DockStyle.Fill };
+
+	private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoScroll = true };
+
+	internal MainForm()
+	{
+		Text = "Calcola ravvedimento";
+		ClientSize = new Size(460, 420);
+		StartPosition = FormStartPosition.CenterScreen;
+		codeBox.Items.AddRange(Registry.Entries.Keys.ToArray());
+		codeBox.SelectedIndex = 0;
+		startPicker.Value = new DateTime(DateTime.Today.Year - 1, 12, 16);
+		endPicker.Value = DateTime.Today;
+		TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 5, Padding = new Padding(8) };
+		layout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 150f));
+		layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+		string[] labels = { "Tributo / codice:", "Importo:", "Scadenza / inizio:", "Versamento / fine:" };
+		Control[] inputs = { codeBox, amountBox, startPicker, endPicker };
+		for (int row = 0; row < inputs.Length; row++)
+		{
+			layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 30f));
+			layout.Controls.Add(new Label { Text = labels[row], Dock = DockStyle.Fill }, 0, row);
+			layout.Controls.Add(inputs[row], 1, row);
+		}
+		layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
+		layout.Controls.Add(buttons, 0, 4);
+		layout.SetColumnSpan(buttons, 2);
+		Controls.Add(layout);
+		AddButton("Verifica IMU/TASI", amount => new DateRangeDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
+		ControlTreeExtensions.ApplyAccessibilityTheme(this);
+	}
+
+	/// <summary>
+	/// A button that opens the window made from the inputs; an amount that is not a number is told.
+	/// </summary>
+	private void AddButton(string text, Func<decimal, Form> open)
+	{
+		Button button = new Button { Text = text, Width = 400 };
+		button.Click += (sender, e) =>
+		{
+			if (!decimal.TryParse(amountBox.Text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.GetCultureInfo("it-IT"), out decimal amount))
+			{
+				MessageBox.Show(this, "Importo non valido.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
+			using Form window = open(amount);
+			window.ShowDialog(this);
+		};
+		buttons.Controls.Add(button);
+	}
+}
+
+internal static class Program
+{
+	[STAThread]
+	private static void Main()
+	{
+		Application.EnableVisualStyles();
+		Application.SetCompatibleTextRenderingDefault(false);
+		Application.Run(new MainForm());
+	}
 }

@@ -15,7 +15,7 @@ static class PdfRenderHelpers
 		public PdfDocument document;
 		public double offset;
 		public int pageNumber;
-		public m pageContext;
+		public PdfPage pageContext;
 		public XFont font;
 	}
 }

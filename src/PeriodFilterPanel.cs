@@ -66,4 +66,58 @@ internal sealed partial class PeriodFilterPanel : UserControl
     private readonly DateTimePicker _toDatePicker = new() { ShowCheckBox = true, Checked = false, Format = DateTimePickerFormat.Short };
     private readonly CheckBox _earlierPaymentCheckBox = new() { Dock = DockStyle.Fill, Text = "Non applicare l'istituto del ravvedimento operoso (lett.c)" };
     private readonly CheckBox _successionCheckBox = new() { Dock = DockStyle.Fill, Text = "Agevolazione solo per il contribuente che effettua il ravvedimento (lett.d)" };
+
+    /// <summary>
+    /// The date a notice of assessment was served, when one is given.
+    /// </summary>
+    internal DateTime? AssessmentDate => _toDatePicker.Checked ? _toDatePicker.Value.Date : null;
+
+    /// <summary>
+    /// Ticked "lett.c": the ravvedimento is not applied.
+    /// </summary>
+    internal bool Excluded => _earlierPaymentCheckBox.Checked;
+
+    internal void AddChangedHandler(EventHandler handler)
+    {
+        Changed += handler;
+    }
+
+    /// <summary>
+    /// The starting state: the first collecting body, no dates, no options.
+    /// </summary>
+    internal void ApplyDefaults()
+    {
+        _fromDatePicker.Checked = false;
+        _toDatePicker.Checked = false;
+        _earlierPaymentCheckBox.Checked = false;
+        _successionCheckBox.Checked = false;
+        if (_organComboBox.Items.Count > 0)
+        {
+            _organComboBox.SelectedIndex = 0;
+        }
+        OrganChanged();
+    }
+
+    /// <summary>
+    /// The dates and options apply only once a collecting body is chosen.
+    /// </summary>
+    private void OrganChanged(object? sender = null, EventArgs? e = null)
+    {
+        bool chosen = _organComboBox.SelectedIndex >= 0;
+        foreach (Control control in new Control[] { _fromDatePicker, _toDatePicker, _earlierPaymentCheckBox, _successionCheckBox })
+        {
+            control.Enabled = chosen;
+        }
+        Changed?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void DateChanged(object? sender, EventArgs e)
+    {
+        Changed?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void OptionChanged(object? sender, EventArgs e)
+    {
+        Changed?.Invoke(this, EventArgs.Empty);
+    }
 }

@@ -99,4 +99,15 @@ internal sealed partial class PricingPlan : IEquatable<PricingPlan>
         }
         return false;
     }
+
+    /// <summary>
+    /// Only plans of exactly this type compare equal.
+    /// </summary>
+    private Type EqualityContract => typeof(PricingPlan);
+
+    private bool PrintMembers(System.Text.StringBuilder builder)
+    {
+        builder.Append($"MonthlyPrice = {monthlyPrice}, YearlyPrice = {yearlyPrice}, MaxDevices = {maxDevices}, DiscountPercent = {discountPercent}, IsTrial = {isTrial}");
+        return true;
+    }
 }

@@ -40,4 +40,21 @@ internal static partial class RateSchedule
         public DateTime EndDate;
         public decimal Rate;
     }
+
+    /// <summary>
+    /// A band covering whole calendar years, from 1 January of the first to 31 December of the
+    /// last.
+    /// </summary>
+    private static BillingPeriod Rate(int firstYear, int lastYear, decimal rate, string source, string amountSource, string note)
+    {
+        return new BillingPeriod(new DateTime(firstYear, 1, 1), new DateTime(lastYear, 12, 31), rate, source, amountSource + note);
+    }
+
+    /// <summary>
+    /// The bands as the rate spans that InterestForm.EnumeratePeriods takes.
+    /// </summary>
+    internal static List<RateSpan> Spans()
+    {
+        return Bands.Select(band => new RateSpan { From = band.DataVersamento, To = band.DataScadenza, AnnualRate = band.SanzioneRidotta }).ToList();
+    }
 }

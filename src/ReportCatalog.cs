@@ -155,3 +155,9 @@ static class ReportCatalog
             ["31888"] = new(OfficeLevel.Treasury, RecordKind.Region, true, true)
         };
 }
+
+/// <summary>
+/// How a document code is handled: the office that issues it, how its records are grouped, whether
+/// it admits more than one calculation period and whether it is taken without a national id.
+/// </summary>
+internal sealed record ReportSpec(OfficeLevel Level, RecordKind Kind, bool MultiplePeriods, bool WithoutNationalId);

@@ -27,7 +27,7 @@ internal sealed record SearchCriteria(
 	public bool Applied { get; init; }
 }
 
-internal sealed record Invoice(DateTime DecisionDate, string SourceText, string DetectedPath, Classification Trace, IReadOnlyList<LicenseRecord> Segments, decimal TotaleDovuto, string ResultMessage)
+internal sealed record Invoice(DateTime DecisionDate, string SourceText, string DetectedPath, EligibilityOutcome Trace, IReadOnlyList<LicenseRecord> Segments, decimal TotaleDovuto, string ResultMessage)
 {
 	public SearchCriteria Criteria { get; init; }
 }
@@ -100,7 +100,7 @@ internal sealed partial class DateRangeDialog : Form
 
 	private readonly Button calculateButton;
 
-	private DataContext dataContext;
+	private Invoice dataContext;
 
 	internal DateRangeDialog(string regime, decimal imposta, DateTime scadenzaOriginale, DateTime ravvedimentoDate)
 	{
@@ -372,6 +372,140 @@ internal sealed partial class DateRangeDialog : Form
 		RefreshState();
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
+
+	private void OnResetClick(object sender, EventArgs e)
+	{
+		updating = true;
+		nameTextBox.Text = "Saldo";
+		dueDatePicker.Checked = false;
+		dueDatePicker.Value = paymentDate;
+		foreach (CheckBox checkBox in new CheckBox[3] { genericExtensionCheckBox, localExtensionCheckBox, codeListedCheckBox })
+		{
+			checkBox.Checked = true;
+		}
+		outcomeDatePicker.Checked = false;
+		periodFilterPanel.ApplyDefaults();
+		modeComboBox.SelectedIndex = ((paymentDate.Year <= dueDate.Year) ? 1 : 0);
+		updating = false;
+		OnInputChanged(sender, e);
+	}
+
+	private void OnCalculateClick(object sender, EventArgs e)
+	{
+		RefreshState();
+		if (!calculateButton.Enabled)
+		{
+			return;
+		}
+		SearchCriteria criteria = BuildCriteria();
+		CultureInfo culture = CultureInfo.GetCultureInfo("it-IT");
+		List<string> lines = new List<string>
+		{
+			$"Tributo: {nameTextBox.Text} ({taxRegime}, codice tributo F24 {criteria.TaxCode})",
+			$"Scadenza: {criteria.DueDate:dd/MM/yyyy} | Versamento: {criteria.PaymentDate:dd/MM/yyyy} | Modalità: {criteria.Mode}"
+		};
+		EligibilityOutcome outcome = EligibilityOutcome.Eligible;
+		decimal total = 0m;
+		DateTime? assessment = periodFilterPanel.AssessmentDate;
+		ProcedureStatus status = assessment.HasValue && assessment.Value <= criteria.PaymentDate ? ProcedureStatus.Preclusive : ProcedureStatus.None;
+		if (criteria.Excluded)
+		{
+			outcome = EligibilityOutcome.LossOfBenefit;
+			lines.Add("Nessun ravvedimento: il tributo è escluso dal ravvedimento operoso e si applica la sanzione piena.");
+		}
+		else if (status == ProcedureStatus.Preclusive)
+		{
+			outcome = EligibilityOutcome.ExpiredRemedy;
+			lines.Add($"Nessun ravvedimento: l'accertamento notificato il {assessment:dd/MM/yyyy} preclude il ravvedimento operoso.");
+		}
+		else
+		{
+			OrderSummary summary = new ScheduleBuilder(criteria.DueDate, criteria.PaymentDate).Build(criteria, status);
+			TradeRecord sanction = summary.Records[0];
+			lines.Add($"Giorni di ritardo: {summary.Days}");
+			lines.Add($"{sanction.Name}: {sanction.Rate.ToString("0.###", culture)}% di {summary.Principal.ToString("N2", culture)} = {summary.Penalty.ToString("N2", culture)}");
+			lines.Add("Interessi legali:");
+			foreach (TradeRecord row in summary.Records.Skip(1))
+			{
+				lines.Add($"  {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}: {row.Days} giorni al {row.Rate.ToString("0.00", culture)}% = {row.Amount.ToString("N2", culture)}");
+			}
+			lines.Add($"Totale interessi: {summary.Interest.ToString("N2", culture)}");
+			lines.Add($"Totale da versare: {summary.Total.ToString("N2", culture)} (codice tributo F24 {criteria.TaxCode})");
+			total = summary.Total;
+		}
+		outputTextBox.Text = string.Join(Environment.NewLine, lines);
+		dataContext = new Invoice(DateTime.Today, outputTextBox.Text, taxRegime, outcome, Array.Empty<LicenseRecord>(), total, lines[lines.Count - 1])
+		{
+			Criteria = criteria
+		};
+		calculated = true;
+	}
+
+	private SearchCriteria BuildCriteria()
+	{
+		int mode = modeComboBox.SelectedIndex;
+		return new SearchCriteria(taxRegime, installmentsDatePicker.Checked ? 2 : 1, taxAmount, 0m,
+			dueDatePicker.Checked ? dueDatePicker.Value.Date : dueDate,
+			(mode == 2 && outcomeDatePicker.Checked) ? outcomeDatePicker.Value.Date : null,
+			paymentDate, modeComboBox.Text, mode, Registry.Entries[taxRegime].GetCode(),
+			genericExtensionCheckBox.Checked, localExtensionCheckBox.Checked, codeListedCheckBox.Checked,
+			mode == 1, mode == 3 || periodFilterPanel.Excluded);
+	}
+
+	private void OnInputChanged(object sender, EventArgs e)
+	{
+		if (updating)
+		{
+			return;
+		}
+		calculated = false;
+		dataContext = null;
+		outputTextBox.Clear();
+		RefreshState();
+	}
+
+	private void OnNameTextChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	private void OnDateChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	private void OnOptionChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	private void OnModeChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	private void OnOutcomeDateChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	private void OnPeriodFilterChanged(object sender, EventArgs e) => OnInputChanged(sender, e);
+
+	/// <summary>
+	/// The amnesty hint follows whether an installment date is set, as the constructor words it.
+	/// </summary>
+	private void OnInstallmentsDateChanged(object sender, EventArgs e)
+	{
+		amnestyLabel.Text = installmentsDatePicker.Checked ? "Amnistia: disponibile solo con rate fino a due." : "Amnistia: disponibile solo con tributo annuale.";
+	}
+
+	/// <summary>
+	/// Keeps the mode-dependent fields, the warning and the Calcola button in step with the inputs.
+	/// </summary>
+	private void RefreshState()
+	{
+		int mode = modeComboBox.SelectedIndex;
+		outcomeDatePicker.Enabled = mode == 2;
+		amnestyLabel.Visible = mode == 1;
+		installmentsDatePicker.Enabled = mode != 3;
+		referenceDatePicker.Enabled = mode != 3;
+		string warning = string.Empty;
+		if (string.IsNullOrWhiteSpace(nameTextBox.Text))
+		{
+			warning = "Inserire la denominazione del tributo.";
+		}
+		else if (mode == 2 && !outcomeDatePicker.Checked)
+		{
+			warning = "Indicare la data della proroga tributaria.";
+		}
+		warningLabel.Text = warning;
+		calculateButton.Enabled = warning.Length == 0;
+	}
 }
 
 internal sealed partial class ScheduleBuilder
@@ -380,7 +514,7 @@ internal sealed partial class ScheduleBuilder
 
 	private DateTime? paymentDate;
 
-	private readonly List<RecordGroup> groups = new List<RecordGroup>();
+	private readonly List<DateRangeAmount> groups = new List<DateRangeAmount>();
 
 	internal ScheduleBuilder(DateTime scadenzaOriginale)
 	{
@@ -396,6 +530,113 @@ internal sealed partial class ScheduleBuilder
 	{
 		SetPaymentDate(ravvedimentoDate.Date);
 	}
+
+	internal void SetDueDate(DateTime value)
+	{
+		// A due date on a holiday moves to the next working day.
+		dueDate = dt.ano(value.Date);
+	}
+
+	internal void SetPaymentDate(DateTime value)
+	{
+		paymentDate = value.Date;
+	}
+
+	/// <summary>
+	/// Days late, the sanction reduced for that delay and the legal interest by period and rate. The
+	/// first record is the sanction; the others are the interest rows.
+	/// </summary>
+	internal OrderSummary Build(SearchCriteria criteria, ProcedureStatus status = ProcedureStatus.None)
+	{
+		if (status == ProcedureStatus.Preclusive)
+		{
+			throw new InvalidOperationException("Ravvedimento precluso: è già stato notificato un atto di accertamento.");
+		}
+		DateTime payment = paymentDate ?? throw new InvalidOperationException("Data di versamento mancante.");
+		// An extension granted by a general or local act moves the due date.
+		DateTime due = criteria.ExtendedDueDate.HasValue && (criteria.GenericExtension || criteria.LocalExtension) ? dt.ano(criteria.ExtendedDueDate.Value.Date) : dueDate;
+		decimal principal = Math.Max(0m, criteria.TaxAmount - criteria.PaidAmount);
+		int days = Math.Max(0, (payment - due).Days);
+		(decimal rate, string band) = SanctionRate(due, payment, days, status, criteria.Excluded);
+		decimal penalty = Math.Round(principal * rate / 100m, 2);
+		List<TradeRecord> records = new List<TradeRecord>
+		{
+			new TradeRecord("Sanzione " + band, due, payment, days, rate, principal, penalty)
+		};
+		foreach (InterestAccrual accrual in InterestForm.EnumeratePeriods(due, payment, RateSchedule.Spans(), true, principal))
+		{
+			records.Add(new TradeRecord("Interessi " + accrual.From.Year, accrual.From, accrual.To, accrual.Days, accrual.AnnualRate, principal, Math.Round(accrual.Amount, 2)));
+		}
+		decimal interest = records.Skip(1).Sum(r => r.Amount);
+		groups.Clear();
+		groups.Add(new DateRangeAmount(payment, due, penalty));
+		return new OrderSummary(criteria, days, principal, penalty, interest, principal + penalty + interest, records);
+	}
+
+	/// <summary>
+	/// The sanction is 30% of the tax for violations up to 31/08/2024 and 25% after, halved within
+	/// 90 days and cut to 1/15 a day within 14. Paying of one's own accord reduces the halved or full
+	/// sanction by how long after the due date the payment comes; a PVC already served allows 1/5.
+	/// </summary>
+	internal static (decimal Rate, string Band) SanctionRate(DateTime due, DateTime payment, int days, ProcedureStatus status, bool excluded)
+	{
+		decimal full = due <= new DateTime(2024, 8, 31) ? 30m : 25m;
+		if (days <= 0)
+		{
+			return (0m, "non dovuta (nessun ritardo)");
+		}
+		if (excluded)
+		{
+			return days <= 14 ? (full / 2m / 15m * days, "piena ridotta a 1/15 per giorno") : days <= 90 ? (full / 2m, "piena ridotta alla metà") : (full, "piena");
+		}
+		if (status is ProcedureStatus.Pvc or ProcedureStatus.SchemaAfterPvc)
+		{
+			return (full / 5m, "ridotta 1/5 (dopo PVC)");
+		}
+		if (days <= 14)
+		{
+			return (full / 2m / 15m * days / 10m, "ridotta 1/10 (sprint, per giorno)");
+		}
+		if (days <= 30)
+		{
+			return (full / 2m / 10m, "ridotta 1/10 (breve)");
+		}
+		if (days <= 90)
+		{
+			return (full / 2m / 9m, "ridotta 1/9 (entro 90 giorni)");
+		}
+		if (payment <= (Holidays.GetDeadline(due.Year) ?? due.AddYears(1)))
+		{
+			return (full / 8m, "ridotta 1/8 (entro la dichiarazione)");
+		}
+		return payment <= due.AddYears(2) ? (full / 7m, "ridotta 1/7 (entro due anni)") : (full / 6m, "ridotta 1/6 (oltre due anni)");
+	}
 }
 
 internal sealed record CounterKey(long Value, bool LegalHoliday);
+
+/// <summary>
+/// Tax regimes by name, with their F24 codes (for IMU and TASI sanction and interest go under the
+/// tax's own code).
+/// </summary>
+internal static class Registry
+{
+	internal static readonly IReadOnlyDictionary<string, LookupKey> Entries = new Dictionary<string, LookupKey>
+	{
+		["IMU"] = Entry("3918", "IMU - altri fabbricati", "IMU"),
+		["IMU abitazione principale"] = Entry("3912", "IMU - abitazione principale e pertinenze", "IMU"),
+		["IMU terreni"] = Entry("3914", "IMU - terreni", "IMU"),
+		["IMU aree fabbricabili"] = Entry("3916", "IMU - aree fabbricabili", "IMU"),
+		["IMU gruppo D Stato"] = Entry("3925", "IMU - immobili del gruppo D (Stato)", "IMU"),
+		["IMU gruppo D Comune"] = Entry("3930", "IMU - immobili del gruppo D (Comune)", "IMU"),
+		["TASI"] = Entry("3961", "TASI - altri fabbricati", "TASI"),
+		["TASI abitazione principale"] = Entry("3958", "TASI - abitazione principale e pertinenze", "TASI"),
+		["TASI fabbricati rurali"] = Entry("3959", "TASI - fabbricati rurali ad uso strumentale", "TASI"),
+		["TASI aree fabbricabili"] = Entry("3960", "TASI - aree fabbricabili", "TASI"),
+	};
+
+	private static LookupKey Entry(string code, string description, string category)
+	{
+		return new LookupKey(code, description, 0, null, 0, DateTime.MinValue, category);
+	}
+}

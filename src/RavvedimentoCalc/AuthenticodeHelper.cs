@@ -35,7 +35,7 @@ internal static class AuthenticodeHelper
             var actionId = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"); // WINTRUST_ACTION_GENERIC_VERIFY_V2
             // A window handle of -1 keeps WinVerifyTrust from showing any UI. Any nonzero result
             // rejects the file, whether it is unsigned, altered or revoked.
-            if (WinVerifyTrust(new nint(-1), ref actionId, ref trustData) is not 0)
+            if (WinVerifyTrust((nint)(-1), ref actionId, ref trustData) is not 0)
                 throw new InvalidDataException("Firma digitale dell'applicazione non valida o assente.");
             // The certificate is read only after the trust check passes. The hash covers the
             // public key alone, so a reissued certificate with the same key gives the same hash.

@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds the program and its tests, then runs the tests under Mono (and Xvfb where there is no display).
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build tests/RavvedimentoCalc.Tests -nologo -v q
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+tests=tests/RavvedimentoCalc.Tests/bin/Debug/net48/RavvedimentoCalc.Tests.dll
+if [ -n "${DISPLAY:-}" ]; then mono "$runner" "$tests" "$@"; else xvfb-run -a mono "$runner" "$tests" "$@"; fi
