@@ -1,0 +1,53 @@
+#!/usr/bin/env python3
+"""Stand-in for the servers this program talks to and these machines lack.
+
+One small HTTP program bound to 127.0.0.1; each service it stands in for adds its routes to ROUTES.
+It logs every request it receives (method, path, body) to standard output.
+"""
+import argparse
+import json
+import sys
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+
+# (method, path prefix, handler(request, body) -> (status, content type, bytes))
+ROUTES = []
+
+
+def reply_json(status, payload):
+    return status, "application/json", json.dumps(payload).encode("utf-8")
+
+
+class Handler(BaseHTTPRequestHandler):
+    def handle_any(self):
+        length = int(self.headers.get("Content-Length") or 0)
+        body = self.rfile.read(length) if length else b""
+        print(f"{self.command} {self.path} {body.decode('utf-8', 'replace')}", flush=True)
+        for method, prefix, handler in ROUTES:
+            if method == self.command and self.path.startswith(prefix):
+                status, content_type, data = handler(self, body)
+                break
+        else:
+            status, content_type, data = reply_json(404, {"code": "NOT_FOUND", "message": "Percorso sconosciuto."})
+        self.send_response(status)
+        self.send_header("Content-Type", content_type)
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        self.wfile.write(data)
+
+    do_GET = do_POST = do_PUT = do_DELETE = handle_any
+
+    def log_message(self, format, *args):
+        pass
+
+
+def main():
+    parser = argparse.ArgumentParser(description=__doc__)
+    parser.add_argument("--port", type=int, default=8765)
+    args = parser.parse_args()
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    print(f"stand-in listening on http://127.0.0.1:{args.port}", flush=True)
+    server.serve_forever()
+
+
+if __name__ == "__main__":
+    sys.exit(main())
