@@ -5,6 +5,87 @@ using System.Windows.Forms;
 
 public sealed partial class InterestForm : Form
 {
+    private readonly TextBox principalBox = new TextBox { Dock = DockStyle.Fill };
+    private readonly DateTimePicker dueDatePicker = new DateTimePicker { Format = DateTimePickerFormat.Short, Dock = DockStyle.Fill };
+    private readonly DateTimePicker paymentDatePicker = new DateTimePicker { Format = DateTimePickerFormat.Short, Dock = DockStyle.Fill };
+    private readonly CheckBox dayCountCheckBox = new CheckBox { Text = "Conta i giorni con entrambi gli estremi", Checked = true, AutoSize = true };
+    private readonly TextBox outputTextBox = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+
+    /// <summary>
+    /// Legal interest on a principal from the day after the due date to the payment date, at the
+    /// rates of RateSchedule.Bands.
+    /// </summary>
+    internal InterestForm(decimal principal, DateTime dueDate, DateTime paymentDate)
+    {
+        Text = "Interessi legali per periodo";
+        ClientSize = new Size(560, 420);
+        StartPosition = FormStartPosition.CenterParent;
+        principalBox.Text = principal.ToString("0.00", Italian);
+        dueDatePicker.Value = dueDate.Date;
+        paymentDatePicker.Value = paymentDate.Date;
+        TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 6, Padding = new Padding(8) };
+        layout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 160f));
+        layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+        string[] labels = { "Capitale:", "Scadenza:", "Data di versamento:" };
+        Control[] inputs = { principalBox, dueDatePicker, paymentDatePicker, dayCountCheckBox };
+        for (int row = 0; row < inputs.Length; row++)
+        {
+            layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 30f));
+            if (row < labels.Length)
+            {
+                layout.Controls.Add(new Label { Text = labels[row], Dock = DockStyle.Fill }, 0, row);
+            }
+            layout.Controls.Add(inputs[row], 1, row);
+        }
+        layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
+        layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 40f));
+        layout.Controls.Add(outputTextBox, 0, 4);
+        layout.SetColumnSpan(outputTextBox, 2);
+        FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
+        Button closeButton = new Button { Text = "Chiudi", DialogResult = DialogResult.Cancel, AutoSize = true };
+        Button calculateButton = new Button { Text = "Calcola", AutoSize = true };
+        calculateButton.Click += OnCalculateClick;
+        buttons.Controls.Add(closeButton);
+        buttons.Controls.Add(calculateButton);
+        layout.Controls.Add(buttons, 0, 5);
+        layout.SetColumnSpan(buttons, 2);
+        Controls.Add(layout);
+        CancelButton = closeButton;
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
+    }
+
+    private static readonly System.Globalization.CultureInfo Italian = System.Globalization.CultureInfo.GetCultureInfo("it-IT");
+
+    /// <summary>
+    /// One row per accrual and the total; dates no rate covers are told to the user.
+    /// </summary>
+    private void OnCalculateClick(object sender, EventArgs e)
+    {
+        if (!decimal.TryParse(principalBox.Text, System.Globalization.NumberStyles.Number, Italian, out decimal principal))
+        {
+            outputTextBox.Text = "Capitale non valido.";
+            return;
+        }
+        List<string> lines = new List<string> { "Dal        | Al         | Giorni | Tasso  | Interessi" };
+        decimal total = 0m;
+        try
+        {
+            foreach (InterestAccrual accrual in EnumeratePeriods(dueDatePicker.Value, paymentDatePicker.Value, RateSchedule.Spans(), dayCountCheckBox.Checked, principal))
+            {
+                decimal amount = Math.Round(accrual.Amount, 2);
+                total += amount;
+                lines.Add($"{accrual.From:dd/MM/yyyy} | {accrual.To:dd/MM/yyyy} | {accrual.Days,6} | {accrual.AnnualRate.ToString("0.00", Italian),5}% | {amount.ToString("N2", Italian)}");
+            }
+        }
+        catch (CoverageGapException gap)
+        {
+            outputTextBox.Text = gap.Message;
+            return;
+        }
+        lines.Add($"Totale interessi: {total.ToString("N2", Italian)}");
+        outputTextBox.Text = string.Join(Environment.NewLine, lines);
+    }
+
     /// <summary>
     /// Lazy iterator, so coverage errors are thrown on first enumeration, not at the call.
     /// </summary>

@@ -1,5 +1,8 @@
 using System.Reflection;
 
+// Mono's Windows Forms keeps one set of native windows: tests that open windows run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Reads a window's private controls by field name, as the user sees them on screen.
 /// </summary>
