@@ -226,7 +226,7 @@ internal sealed partial class DateRangeDialog : Form
 		// The eight absolute heights fill rows 0 to 7. Row 8 takes the percent style so the output
 		// box absorbs any resize. Rows 9 and 10 hold the warning and the buttons, for 11 rows in
 		// total to match RowCount.
-		float[] rowHeights = new float[8] { 90f, 45f, 24f, 58f, 45f, 170f, 45f, 30f };
+		float[] rowHeights = new float[8] { 90f, 160f, 24f, 58f, 45f, 170f, 45f, 30f };
 		foreach (float height in rowHeights)
 		{
 			mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, height));

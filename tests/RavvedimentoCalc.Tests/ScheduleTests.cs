@@ -30,6 +30,10 @@ public class ScheduleTests
         TestSupport.Button(dialog, "Reset..").PerformClick();
         Assert.Equal("Saldo", TestSupport.Field<TextBox>(dialog, "nameTextBox").Text);
         Assert.True(TestSupport.Button(dialog, "Calcola").Enabled);
+
+        TestSupport.Field<ComboBox>(dialog, "modeComboBox").SelectedIndex = 3;
+        TestSupport.Button(dialog, "Calcola").PerformClick();
+        Assert.Contains("Nessun ravvedimento", TestSupport.Field<TextBox>(dialog, "outputTextBox").Text);
     }
 
     [Theory]
