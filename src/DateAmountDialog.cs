@@ -14,7 +14,7 @@ internal sealed partial class DateAmountDialog : Form
     private readonly TextBox outputTextBox;
     private readonly Label errorLabel;
     private readonly Button confirmButton;
-    private DialogOptions options;
+    private FlagSet options;
 
     internal DateAmountDialog(string mode, decimal amount, DateTime start, DateTime end)
     {
@@ -166,6 +166,99 @@ internal sealed partial class DateAmountDialog : Form
             this.Y(false);
         };
         // Called last, so it sees the complete control tree.
-        ControlTreeExtensions.ayb(this);
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
     }
+
+    /// <summary>
+    /// Calcola, from the button and the link: the reason a calculation cannot be made is shown.
+    /// </summary>
+    private void ab(object? sender, EventArgs e) => Y(true);
+
+    /// <summary>
+    /// Conferma, enabled only by a good calculation of the current inputs: hands back the options
+    /// (the variant only for method 2, the reference date only when set) and closes with OK.
+    /// </summary>
+    private void ac(object? sender, EventArgs e)
+    {
+        int method = fy.cpj()[methodComboBox.SelectedIndex];
+        options = new FlagSet(referenceDatePicker.Checked ? referenceDatePicker.Value.Date : null, primaryCheckBox.Checked, secondaryCheckBox.Checked, method == 1, method == 2, method == 2 ? variantComboBox.SelectedIndex == 1 : null);
+        DialogResult = DialogResult.OK;
+    }
+
+    private void az() => n(this);
+
+    private void ba() => aa();
+
+    /// <summary>
+    /// Every change makes the last result stale: it is cleared and Conferma waits for a new Calcola.
+    /// </summary>
+    private static void n(DateAmountDialog dialog)
+    {
+        dialog.outputTextBox.Clear();
+        dialog.confirmButton.Enabled = false;
+    }
+
+    private void aa() => errorLabel.Text = string.Empty;
+
+    /// <summary>
+    /// The variant follows the method from the start, as the combo handler keeps it afterwards.
+    /// </summary>
+    private void I() => variantComboBox.Enabled = methodComboBox.SelectedIndex == Array.IndexOf(fy.cpj(), 2);
+
+    /// <summary>
+    /// Checks the inputs and computes through the shared calculation: method 0 is the ravvedimento,
+    /// 1 a tax excluded from it, 2 an act served (variant: a PVC, or an assessment that precludes it).
+    /// The reason a calculation cannot be made reaches the red label only when showErrors is set.
+    /// </summary>
+    private void Y(bool showErrors)
+    {
+        n(this);
+        DateTime payment = paymentDatePicker.Value.Date;
+        int method = fy.cpj()[methodComboBox.SelectedIndex];
+        string error = string.Empty;
+        OrderSummary? summary = null;
+        if (referenceDatePicker.Checked && referenceDatePicker.Value.Date > payment)
+        {
+            error = "La data di riferimento non può essere successiva alla data di versamento.";
+        }
+        else
+        {
+            ProcedureStatus status = method != 2 ? ProcedureStatus.None : variantComboBox.SelectedIndex == 0 ? ProcedureStatus.Pvc : ProcedureStatus.Preclusive;
+            SearchCriteria criteria = new(selectedMode, 1, totalAmount, 0m, periodStart, null, payment, methodComboBox.Text, method, codeTextBox.Text, false, false, false, false, method == 1);
+            try
+            {
+                summary = new ScheduleBuilder(periodStart, payment).Build(criteria, status);
+            }
+            catch (InvalidOperationException ex)
+            {
+                error = ex.Message;
+            }
+        }
+        errorLabel.Text = showErrors ? error : string.Empty;
+        if (summary == null)
+        {
+            return;
+        }
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.GetCultureInfo("it-IT");
+        TradeRecord sanction = summary.Records[0];
+        List<string> lines = new()
+        {
+            $"Importo {summary.Principal.ToString("N2", culture)} | Scadenza {sanction.StartDate:dd/MM/yyyy} | Versamento {payment:dd/MM/yyyy}",
+            $"Giorni di ritardo: {summary.Days}",
+            $"{sanction.Name}: {sanction.Rate.ToString("0.###", culture)}% = {summary.Penalty.ToString("N2", culture)}",
+        };
+        lines.AddRange(summary.Records.Skip(1).Select(r => $"Interessi {r.StartDate:dd/MM/yyyy} - {r.EndDate:dd/MM/yyyy}: {r.Days} giorni al {r.Rate.ToString("0.00", culture)}% = {r.Amount.ToString("N2", culture)}"));
+        lines.Add($"Totale interessi: {summary.Interest.ToString("N2", culture)}");
+        lines.Add($"Totale da versare: {summary.Total.ToString("N2", culture)}");
+        outputTextBox.Text = string.Join(Environment.NewLine, lines);
+        confirmButton.Enabled = true;
+    }
+}
+
+/// <summary>
+/// The calculation methods that the method combo's items stand for, in item order.
+/// </summary>
+internal static class fy
+{
+    internal static int[] cpj() => [0, 1, 2];
 }
