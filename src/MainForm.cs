@@ -86,6 +86,7 @@ internal sealed class MainForm : Form
 		AddButton("Verifica IMU/TASI", amount => new DateRangeDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		AddButton("Interessi legali per periodo", amount => new InterestForm(amount, startPicker.Value, endPicker.Value));
 		AddButton("Cartella e nota PDF", amount => new RavvedimentoForm(codeBox.Text, amount, startPicker.Value, endPicker.Value));
+		AddButton("Ravvedimento per modalità", amount => new DateAmountDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 
