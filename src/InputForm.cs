@@ -36,7 +36,9 @@ internal sealed partial class InputForm : Form
     private readonly Label _info;
     private readonly TextBox _trace;
     private readonly Button _ok;
-    private Booking? _result;
+    private Statement? _result;
+    private readonly List<OrderSummary> _summaries = new();
+    private decimal _total;
 
     /// <summary>
     /// Shows value and today in the intro, preselects type when it matches one of the three
@@ -185,6 +187,163 @@ internal sealed partial class InputForm : Form
         _year.ValueChanged += Year_ValueChanged;
         // The theme is applied last so it reaches every control added above.
         Configure();
-        ControlTreeExtensions.ApplyTheme(this);
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
+    }
+
+    private static ComboBox Combo() => new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 300 };
+
+    private static DateTimePicker Date() => new DateTimePicker { Format = DateTimePickerFormat.Short, ShowCheckBox = true, Width = 160 };
+
+    private static CheckBox Box(string text, bool isChecked) => new CheckBox { Text = text, Checked = isChecked, AutoSize = true };
+
+    private static TextBox NumberText(string text) => new TextBox { Text = text, Width = 160, TextAlign = HorizontalAlignment.Right };
+
+    /// <summary>
+    /// A tab page added to _tabs; the returned panel holds its rows from top to bottom.
+    /// </summary>
+    private FlowLayoutPanel Section(string title)
+    {
+        var page = new TabPage(title);
+        var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+        page.Controls.Add(panel);
+        _tabs.TabPages.Add(page);
+        return panel;
+    }
+
+    private static void Row(Control section, string label, Control input)
+    {
+        var row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0) };
+        row.Controls.Add(new Label { Text = label, Width = 230, Height = 24, TextAlign = ContentAlignment.MiddleLeft });
+        row.Controls.Add(input);
+        section.Controls.Add(row);
+    }
+
+    private static void Row(Control section, string note, int height) => section.Controls.Add(new Label { Text = note, Width = 890, Height = height });
+
+    /// <summary>
+    /// An empty box reads as zero; a comma marks Italian writing (1.500,50), else the point is the
+    /// decimal separator, as in the boxes' initial text.
+    /// </summary>
+    private static bool TryAmount(TextBox box, out decimal value)
+    {
+        var text = box.Text.Trim();
+        value = 0m;
+        return text.Length == 0 || decimal.TryParse(text, System.Globalization.NumberStyles.Number, text.Contains(',') ? System.Globalization.CultureInfo.GetCultureInfo("it-IT") : System.Globalization.CultureInfo.InvariantCulture, out value);
+    }
+
+    /// <summary>
+    /// Recomputes every due date that has its payment date through the shared calculation: the
+    /// tax is the first amount, of which the second (all of it when empty) is paid late now, the
+    /// rest counting as paid on time; the other amounts are sanctions and fees added once to the
+    /// total. Fills the breakdown, the trace and the info line, and enables OK only when the inputs
+    /// are valid.
+    /// </summary>
+    private void Configure()
+    {
+        var culture = System.Globalization.CultureInfo.GetCultureInfo("it-IT");
+        TextBox[] boxes = [_amount, _increase, _sanction, _waitingFee, _search, _other, _adjustment];
+        var values = new decimal[boxes.Length];
+        var bad = boxes.Select((box, i) => TryAmount(box, out values[i]) ? null : box).FirstOrDefault(box => box != null);
+        var pairs = new[] { (_dueA, _payA), (_dueB, _payB), (_dueC, _payC) }.Where(p => p.Item1.Checked && p.Item2.Checked).ToList();
+        var breakdown = new List<string>();
+        var trace = new List<string>();
+        var info = bad != null ? $"Importo non valido: «{bad.Text}»." : values[0] <= 0m ? "Inserire l'importo dell'imposta." : pairs.Count == 0 ? "Indicare almeno una scadenza con la sua data di versamento." : string.Empty;
+        _summaries.Clear();
+        _total = values.Skip(2).Sum();
+        try
+        {
+            foreach (var (due, pay) in info.Length == 0 ? pairs : [])
+            {
+                var criteria = new SearchCriteria(_taxType.Text, _spreadType.SelectedIndex + 1, values[0], Math.Max(0m, values[0] - (_increase.Text.Trim().Length == 0 ? values[0] : values[1])), due.Value.Date, null, pay.Value.Date, _demoMode.Text, _demoMode.SelectedIndex, string.Empty, false, false, false, false, false);
+                var summary = new ScheduleBuilder(criteria.DueDate, criteria.PaymentDate).Build(criteria);
+                var interest = Rows(summary).Sum(row => row.Amount);
+                var sanction = summary.Records[0];
+                _summaries.Add(summary);
+                _total += summary.Principal + summary.Penalty + interest;
+                breakdown.Add($"Scadenza {sanction.StartDate:dd/MM/yyyy}, versamento {sanction.EndDate:dd/MM/yyyy}: imposta {summary.Principal.ToString("N2", culture)} + sanzione {summary.Penalty.ToString("N2", culture)} + interessi {interest.ToString("N2", culture)} = {(summary.Principal + summary.Penalty + interest).ToString("N2", culture)}");
+                trace.Add($"Scadenza {sanction.StartDate:dd/MM/yyyy} (indicata {criteria.DueDate:dd/MM/yyyy}), versamento {sanction.EndDate:dd/MM/yyyy}: {summary.Days} giorni di ritardo");
+                trace.Add($"{sanction.Name}: {sanction.Rate.ToString("0.###", culture)}% di {summary.Principal.ToString("N2", culture)} = {summary.Penalty.ToString("N2", culture)}");
+                trace.AddRange(Rows(summary).Select(row => $"{row.Name}: {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}, {row.Days} giorni al {row.Rate.ToString("0.00", culture)}% = {row.Amount.ToString("N2", culture)}"));
+            }
+        }
+        catch (CoverageGapException ex)
+        {
+            info = ex.Message;
+        }
+        if (info.Length == 0)
+        {
+            breakdown.Add($"Altre sanzioni e spese: {values.Skip(2).Sum().ToString("N2", culture)} | Totale da versare: {_total.ToString("N2", culture)}");
+            trace.Add($"Totale da versare: {_total.ToString("N2", culture)}");
+        }
+        _breakdown.Text = string.Join(Environment.NewLine, breakdown);
+        _trace.Text = string.Join(Environment.NewLine, trace);
+        _info.Text = info;
+        _ok.Enabled = info.Length == 0;
+    }
+
+    /// <summary>
+    /// The legal interest rows of a computed due date, none when legal interest is left out.
+    /// </summary>
+    private IEnumerable<TradeRecord> Rows(OrderSummary summary) => _noLegal.Checked ? [] : summary.Records.Skip(1);
+
+    /// <summary>
+    /// Empties what the user types: the amounts, the reference and the notes.
+    /// </summary>
+    private void Clear_Click(object? sender, EventArgs e)
+    {
+        foreach (var text in new[] { _amount, _increase, _sanction, _waitingFee, _search, _other, _adjustment, _reference, _notes })
+        {
+            text.Clear();
+        }
+    }
+
+    /// <summary>
+    /// The amounts in the clipboard's text, one after another, go into the amount boxes in order.
+    /// </summary>
+    private void Paste_Click(object? sender, EventArgs e)
+    {
+        var parts = Clipboard.GetText().Split([' ', '\t', '\r', '\n', ';'], StringSplitOptions.RemoveEmptyEntries);
+        TextBox[] boxes = [_amount, _increase, _sanction, _waitingFee, _search, _other, _adjustment];
+        for (var i = 0; i < parts.Length && i < boxes.Length; i++)
+        {
+            boxes[i].Text = parts[i];
+        }
+    }
+
+    private void Ok_Click(object? sender, EventArgs e)
+    {
+        // A picker's check box changes no value under Mono, so the inputs are read again first.
+        Configure();
+        if (!_ok.Enabled)
+        {
+            return;
+        }
+        // One segment per legal interest row: the tax type, the yearly rate and the spread.
+        var segments = _summaries.SelectMany(Rows).Select(row => new LookupKey3(_taxType.Text, row.Rate, _spreadType.Text)).ToList();
+        _result = new Statement(_today, _trace.Text, _taxType.Text, segments, _total) { Criteria = _summaries[0].Criteria, Title = _reference.Text, Description = _breakdown.Text, Remarks = _notes.Text };
+        DialogResult = DialogResult.OK;
+        Close();
+    }
+
+    private void Combo_SelectedIndexChanged(object? sender, EventArgs e) => Configure();
+
+    private void Box_CheckedChanged(object? sender, EventArgs e) => Configure();
+
+    private void Text_TextChanged(object? sender, EventArgs e) => Configure();
+
+    private void Date_ValueChanged(object? sender, EventArgs e) => Configure();
+
+    private void DueC_ValueChanged(object? sender, EventArgs e) => _payC.Value = _dueC.Value.Date.AddDays(1);
+
+    private void Year_ValueChanged(object? sender, EventArgs e) => _dueA.Value = FormattingHelpers.DueDateForYear(((int)_year.Value) + 1);
+
+    private void Disclaimer_LinkClicked(object? sender, LinkLabelLinkClickedEventArgs e)
+    {
+        MessageBox.Show(this, "Il calcolo è indicativo: sanzione ridotta e interessi legali seguono le regole del ravvedimento operoso e vanno verificati sulle norme in vigore alla data del versamento.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+    }
+
+    private void RatesWorkflow_LinkClicked(object? sender, LinkLabelLinkClickedEventArgs e)
+    {
+        MessageBox.Show(this, "Tassi di interesse legale in uso:" + Environment.NewLine + string.Join(Environment.NewLine, RateSchedule.Bands.Select(b => $"{b.DataVersamento:dd/MM/yyyy} - {b.DataScadenza:dd/MM/yyyy}: {b.SanzioneRidotta}%")), Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 }
