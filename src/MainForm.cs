@@ -87,6 +87,7 @@ internal sealed class MainForm : Form
 		AddButton("Interessi legali per periodo", amount => new InterestForm(amount, startPicker.Value, endPicker.Value));
 		AddButton("Cartella e nota PDF", amount => new RavvedimentoForm(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		AddButton("Ravvedimento per modalità", amount => new DateAmountDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
+		AddButton("Ravvedimento a schede", amount => new InputForm(amount, DateTime.Today, codeBox.Text, startPicker.Value.Year, endPicker.Value));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 
