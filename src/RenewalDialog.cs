@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 internal sealed partial class RenewalDialog : Form
@@ -187,6 +188,83 @@ internal sealed partial class RenewalDialog : Form
         _sanctionPicker.SelectedIndexChanged += SanctionChanged;
         _interestAppliedToPicker.SelectedIndexChanged += InterestAppliedChanged;
         // Called last, so it receives the complete control tree built above.
-        ControlTreeExtensions.ApplyTheme(this);
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
     }
+
+    // The violation falls on the balance due date of its year.
+    private DateTime DueDate => FormattingHelpers.DueDateForYear((int)_yearPicker.Value);
+
+    /// <summary>
+    /// Validates the inputs, giving the reason in _error, or computes the prospetto of the ticked
+    /// rows into the preview and enables "Visualizza prospetto".
+    /// </summary>
+    private void LoadOriginalButtonClick(object sender, EventArgs e)
+    {
+        ButtonsDisable(sender, e);
+        var payment = _paymentDatePicker.Value.Date;
+        _error.Text = !_paymentDatePicker.Checked ? "Scegliere la data di versamento."
+            : payment < _minDate || payment > _maxDate ? $"La data di versamento deve essere tra il {_minDate:dd/MM/yyyy} e il {_maxDate:dd/MM/yyyy}."
+            : !int.TryParse(_linePicker.Text, out _) ? "Il rigo debiti deve essere un numero."
+            : _protocolField.Text.Length > 4 ? "Il protocollo ha al massimo quattro caratteri."
+            : string.Empty;
+        if (_error.Text.Length > 0)
+        {
+            return;
+        }
+
+        var criteria = new SearchCriteria(_id, 1, _evaded, 0m, DueDate, null, payment, _sanctionPicker.Text, _sanctionPicker.SelectedIndex,
+            _id, false, false, false, false, false);
+        var full = new ScheduleBuilder(criteria.DueDate, payment).Build(criteria);
+        var byRows = _interestAppliedToPicker.SelectedIndex == 0;
+        var principal = _taxRowCheckBox.Checked ? full.Principal : 0m;
+        var penalty = _creditRowCheckBox.Checked ? full.Penalty : 0m;
+        var interest = _studyRowCheckBox.Checked ? full.Interest : 0m;
+        // Records[0] stays the sanction row; an unticked row counts as zero.
+        var rows = full.Records.Take(1).Select(r => r with { Amount = penalty }).Concat(full.Records.Skip(1).Where(r => _studyRowCheckBox.Checked)).ToList();
+        _summary = full with { Principal = principal, Penalty = penalty, Interest = interest, Total = principal + penalty + interest, Records = rows };
+
+        var it = CultureInfo.GetCultureInfo("it-IT");
+        var lines = new List<string>
+        {
+            $"Prospetto {_id} | protocollo {_protocolField.Text} | rigo {_linePicker.Text} | anno sanzione {_sanctionYearPicker.Value} | {_sanctionPicker.Text}",
+            $"Violazione {_yearPicker.Value}: scadenza {criteria.DueDate:dd/MM/yyyy}, versamento {payment:dd/MM/yyyy}, {full.Days} giorni di ritardo"
+        };
+        if (_taxRowCheckBox.Checked)
+        {
+            lines.Add($"Imposta: {principal.ToString("N2", it)}");
+        }
+        lines.AddRange(rows.Where((r, i) => i == 0 ? _creditRowCheckBox.Checked : byRows).Select(r => $"{r.Name} ({r.StartDate:dd/MM/yyyy} - {r.EndDate:dd/MM/yyyy}, {r.Days} giorni): {r.Rate.ToString("0.###", it)}% di {r.BaseAmount.ToString("N2", it)} = {r.Amount.ToString("N2", it)}"));
+        if (_studyRowCheckBox.Checked && !byRows)
+        {
+            lines.Add($"Interessi legali applicati al totale: {interest.ToString("N2", it)}");
+        }
+        lines.Add($"Totale: {_summary.Total.ToString("N2", it)}");
+        _preview.Text = string.Join(Environment.NewLine, lines);
+        _ok.Enabled = true;
+    }
+
+    private void AcceptClick(object sender, EventArgs e) => DialogResult = DialogResult.OK;
+
+    // Any change makes the last prospetto stale.
+    private void ButtonsDisable(object sender, EventArgs e)
+    {
+        _summary = null;
+        _preview.Clear();
+        _ok.Enabled = false;
+    }
+
+    // Runs after ButtonsDisable has cleared the preview: shows from when the delay counts.
+    private void YearPickerValueChanged(object sender, EventArgs e) => _preview.Text = $"Scadenza della violazione: {DueDate:dd/MM/yyyy}";
+
+    private void ProtocolChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
+
+    private void LineChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
+
+    private void PaymentChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
+
+    private void OptionChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
+
+    private void SanctionChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
+
+    private void InterestAppliedChanged(object sender, EventArgs e) => ButtonsDisable(sender, e);
 }
