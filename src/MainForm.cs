@@ -88,6 +88,7 @@ internal sealed class MainForm : Form
 		AddButton("Cartella e nota PDF", amount => new RavvedimentoForm(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		AddButton("Ravvedimento per modalità", amount => new DateAmountDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		AddButton("Ravvedimento a schede", amount => new InputForm(amount, DateTime.Today, codeBox.Text, startPicker.Value.Year, endPicker.Value));
+		AddButton("Ravvedimento prospetto", amount => new RenewalDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 
