@@ -84,6 +84,7 @@ internal sealed class MainForm : Form
 		layout.SetColumnSpan(buttons, 2);
 		Controls.Add(layout);
 		AddButton("Verifica IMU/TASI", amount => new DateRangeDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
+		AddButton("Stipendi della tesoreria (arabo)", amount => new ReportEntryForm(codeBox.Text));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 

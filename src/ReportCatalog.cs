@@ -158,6 +158,6 @@ static class ReportCatalog
 
 /// <summary>
 /// How a document code is handled: the office that issues it, how its records are grouped, whether
-/// it admits more than one calculation period and whether it is taken without a national id.
+/// it admits more than one calculation period and whether it requires a national id.
 /// </summary>
-internal sealed record ReportSpec(OfficeLevel Level, RecordKind Kind, bool MultiplePeriods, bool WithoutNationalId);
+internal sealed record ReportSpec(OfficeLevel Level, RecordKind Kind, bool MultiplePeriods, bool RequiresNationalId);

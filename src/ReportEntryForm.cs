@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Globalization;
+using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 sealed partial class ReportEntryForm : Form
@@ -29,7 +32,9 @@ sealed partial class ReportEntryForm : Form
     private readonly CheckBox _autoIndividualAmount;
     private readonly TextBox _paymentRows;
     private readonly Button _copyPaymentRows;
-    private SelectionState _payment;
+    private ReportFilter _payment;
+    private readonly List<(DateTime From, DateTime To)> _periods = new();
+    private readonly List<(DateTime From, DateTime To)> _interruptions = new();
 
     /// <summary>
     /// Builds every control and tab up front; nothing typed is kept between runs. Handlers are
@@ -187,6 +192,180 @@ sealed partial class ReportEntryForm : Form
         _autoIndividualAmount.Checked = true;
         _invalidSalaryIdLabel.Text = string.Empty;
         // Runs last so it sees the complete control tree, including every tab.
-        ControlTreeExtensions.ApplyTo(this);
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
+    }
+
+    /// <summary>
+    /// A list of months, oldest first, from January ten years ago to December of this year.
+    /// </summary>
+    private static ComboBox CreateCombo()
+    {
+        var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true, FormatString = "MM/yyyy" };
+        for (var month = new DateTime(DateTime.Today.Year - 10, 1, 1); month.Year <= DateTime.Today.Year; month = month.AddMonths(1))
+            combo.Items.Add(month);
+        return combo;
+    }
+
+    /// <summary>
+    /// A tab whose sections and rows stack one under the other in a single column.
+    /// </summary>
+    private TableLayoutPanel AddTab(string title)
+    {
+        var page = new TabPage(title);
+        var panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, AutoScroll = true };
+        panel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
+        page.Controls.Add(panel);
+        _tabs.TabPages.Add(page);
+        return panel;
+    }
+
+    private static void AddSection(Control root, Control control)
+    {
+        root.Controls.Add(control);
+    }
+
+    private static void AddRow(Control root, string label, Control input)
+    {
+        var row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
+        row.Controls.Add(new Label { Text = label, Width = 220, TextAlign = System.Drawing.ContentAlignment.MiddleLeft });
+        input.Width = 260;
+        row.Controls.Add(input);
+        AddSection(root, row);
+    }
+
+    /// <summary>
+    /// Adds the months from the first of the chosen start month to the end of the chosen end month to
+    /// the interruptions, and lists them on the tab.
+    /// </summary>
+    private void AddReason()
+    {
+        var from = (DateTime)_reasonStart.SelectedItem;
+        var to = (DateTime)_reasonEnd.SelectedItem;
+        if (to < from)
+        {
+            MessageBox.Show(this, "Il mese finale dell'interruzione precede quello iniziale.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return;
+        }
+        _interruptions.Add((from, to));
+        AddSection(_tabs.TabPages[0].Controls[0], new Label { Text = $"Interruzione: {from:MM/yyyy} - {to:MM/yyyy}", AutoSize = true });
+    }
+
+    private void AddPeriod(object sender, EventArgs e)
+    {
+        DateTime from = _trialStart.Value.Date, to = _trialEnd.Value.Date;
+        string problem = !_trialStart.Checked ? "Indicare l'inizio del periodo di calcolo." :
+            to < from ? "La fine del periodo di calcolo precede l'inizio." :
+            _periods.Count > 0 && !_admittedRanges.Checked ? "È ammesso un solo periodo di calcolo per questo documento." : null;
+        if (problem != null)
+        {
+            MessageBox.Show(this, problem, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return;
+        }
+        _periods.Add((from, to));
+        AddSection(((Control)sender).Parent, new Label { Text = $"Periodo di calcolo: {from:dd/MM/yyyy} - {to:dd/MM/yyyy}", AutoSize = true });
+    }
+
+    /// <summary>
+    /// The calculation start can be set only for a work pattern other than the first.
+    /// </summary>
+    private void OnWorkdaysChanged(object sender, EventArgs e)
+    {
+        _recognitionStart.Enabled = _workdays.SelectedIndex > 0;
+    }
+
+    /// <summary>
+    /// Asks the treasury's salary service for the salary numbers of the national id and the year of
+    /// the salary date, and fills in the four gross amounts.
+    /// </summary>
+    private async void SearchOnline(object sender, EventArgs e)
+    {
+        ValidateInputs();
+        if (_invalidSalaryIdLabel.Text.Length > 0)
+            return;
+        var url = $"{RavvedimentoCalc.Properties.Settings.Default.TreasuryServiceUrl}?nid={Uri.EscapeDataString(_nid.Text)}&year={_salaryDate.Value.Year}";
+        try
+        {
+            using var http = new HttpClient();
+            var numbers = await http.GetFromJsonAsync<Dictionary<string, decimal>>(url);
+            _salaryGross.Text = numbers["salaryGross"].ToString("0.00", CultureInfo.InvariantCulture);
+            _onSalaryGross.Text = numbers["onSalaryGross"].ToString("0.00", CultureInfo.InvariantCulture);
+            _ordinaryGross.Text = numbers["ordinaryGross"].ToString("0.00", CultureInfo.InvariantCulture);
+            _onOrdinaryGross.Text = numbers["onOrdinaryGross"].ToString("0.00", CultureInfo.InvariantCulture);
+        }
+        catch (Exception ex) when (ex is HttpRequestException or System.Text.Json.JsonException or KeyNotFoundException or TaskCanceledException)
+        {
+            MessageBox.Show(this, "Dati degli stipendi non ottenuti dalla tesoreria: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        }
+    }
+
+    /// <summary>
+    /// Spreads the individual amount evenly over the months of the calculation periods that no
+    /// interruption covers, one row a month; the last row takes the rounding remainder.
+    /// </summary>
+    private void Calculate(object sender, EventArgs e)
+    {
+        var months = new SortedSet<DateTime>();
+        foreach (var (from, to) in _periods)
+        {
+            for (var month = new DateTime(from.Year, from.Month, 1); month <= to; month = month.AddMonths(1))
+            {
+                if (!_interruptions.Any(i => i.From <= month && month <= i.To))
+                    months.Add(month);
+            }
+        }
+        _copyPaymentRows.Enabled = false;
+        if (months.Count == 0 || !decimal.TryParse(_individualAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal total))
+        {
+            _paymentRows.Text = months.Count == 0 ? "Nessun mese da calcolare: aggiungere un periodo fuori dalle interruzioni." : "Importo individuale non valido.";
+            return;
+        }
+        decimal share = Math.Round(total / months.Count, 2);
+        var rows = months.Select((month, index) => string.Join("\t", _salaryId.Text, _nid.Text, month.ToString("MM/yyyy", CultureInfo.InvariantCulture),
+            (index == months.Count - 1 ? total - share * index : share).ToString("0.00", CultureInfo.InvariantCulture)));
+        _paymentRows.Text = string.Join(Environment.NewLine, rows);
+        _payment = new ReportFilter(_salaryId.Text, _office, _paymentRows.Text, total, 0m, months.Min, months.Max.AddMonths(1).AddDays(-1), _salaryDate.Value.Date, null, false);
+        _copyPaymentRows.Enabled = true;
+    }
+
+    private void CopyPaymentRows(object sender, EventArgs e)
+    {
+        Clipboard.SetText(_payment.Description);
+    }
+
+    /// <summary>
+    /// The salary id takes digits only; the national id, where the office requires one, 14 digits
+    /// starting with the century digit 2 or 3.
+    /// </summary>
+    private void ValidateInputs()
+    {
+        var problems = new List<string>();
+        if (!Regex.IsMatch(_salaryId.Text, @"^\d+$"))
+            problems.Add("L'identificativo dello stipendio deve contenere solo cifre.");
+        if ((!ReportCatalog.Catalog.TryGetValue(_office, out var spec) || spec.RequiresNationalId) && !Regex.IsMatch(_nid.Text, @"^[23]\d{13}$"))
+            problems.Add("Il codice nazionale deve avere 14 cifre e iniziare con 2 o 3.");
+        _invalidSalaryIdLabel.Text = string.Join(" ", problems);
+    }
+
+    /// <summary>
+    /// With automatic ticked, the individual amount is the sum of the four gross boxes (an empty box
+    /// counts as zero); a box that is not a number leaves it empty.
+    /// </summary>
+    private void UpdateAutoIndividualAmount()
+    {
+        if (!_autoIndividualAmount.Checked)
+            return;
+        decimal total = 0m;
+        foreach (var box in new[] { _salaryGross, _onSalaryGross, _ordinaryGross, _onOrdinaryGross })
+        {
+            if (box.Text.Length == 0)
+                continue;
+            if (!decimal.TryParse(box.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value))
+            {
+                _individualAmount.Text = string.Empty;
+                return;
+            }
+            total += value;
+        }
+        _individualAmount.Text = total.ToString("0.00", CultureInfo.InvariantCulture);
     }
 }

@@ -17,6 +17,29 @@ def reply_json(status, payload):
     return status, "application/json", json.dumps(payload).encode("utf-8")
 
 
+# Treasury salary service stand-in: GET /salary/numbers?nid=...&year=... answers the salary numbers
+# (the four gross amounts) that stubs/salaries.json holds for that national id and year.
+import os
+from urllib.parse import parse_qs, urlsplit
+
+SALARIES = os.path.join(os.path.dirname(os.path.abspath(__file__)), "salaries.json")
+
+
+def salary_numbers(request, body):
+    query = parse_qs(urlsplit(request.path).query)
+    nid, year = query.get("nid", [""])[0], query.get("year", [""])[0]
+    if not nid or not year:
+        return reply_json(400, {"code": "BAD_REQUEST", "message": "Indicare nid e year."})
+    with open(SALARIES, encoding="utf-8") as f:
+        numbers = json.load(f).get(nid, {}).get(year)
+    if numbers is None:
+        return reply_json(404, {"code": "NOT_FOUND", "message": "Nessuno stipendio per questo codice nazionale e anno."})
+    return reply_json(200, numbers)
+
+
+ROUTES.append(("GET", "/salary/numbers", salary_numbers))
+
+
 class Handler(BaseHTTPRequestHandler):
     def handle_any(self):
         length = int(self.headers.get("Content-Length") or 0)

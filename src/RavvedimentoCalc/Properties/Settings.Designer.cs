@@ -28,5 +28,14 @@ namespace RavvedimentoCalc.Properties {
                 this["ServerUrl"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://accounting.example/salary/numbers")]
+        public string TreasuryServiceUrl {
+            get {
+                return ((string)(this["TreasuryServiceUrl"]));
+            }
+        }
     }
 }
