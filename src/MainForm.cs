@@ -114,6 +114,80 @@ internal static class Program
 	{
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
+		CheckForUpdate();
 		Application.Run(new MainForm());
+	}
+
+	internal static Version CurrentVersion => typeof(Program).Assembly.GetName().Version;
+
+	/// <summary>
+	/// The update check run at start: a newer release that the update service (the ServerUrl setting)
+	/// describes is announced and, on OK, downloaded, checked and started; any failure is told and nothing
+	/// is started. Cancel, no newer release or a service that does not answer go on without a word.
+	/// </summary>
+	private static void CheckForUpdate()
+	{
+		using HttpClient http = new HttpClient { BaseAddress = new Uri(RavvedimentoCalc.Properties.Settings.Default.ServerUrl) };
+		RavvedimentoCalc.ApplicationUpdate update = FindUpdate(http);
+		if (update is null)
+		{
+			return;
+		}
+		using (UpdateAvailableForm form = new UpdateAvailableForm(CurrentVersion, update))
+		{
+			if (form.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
+		}
+		try
+		{
+			System.Diagnostics.Process.Start(Download(http, update));
+		}
+		catch (Exception ex)
+		{
+			MessageBox.Show("Aggiornamento non installato: " + ex.Message, "Aggiornamento", MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+	}
+
+	/// <summary>
+	/// The release description at "update", when it is available and newer than this program; null
+	/// otherwise, and when the service gives no description within a few seconds.
+	/// </summary>
+	internal static RavvedimentoCalc.ApplicationUpdate FindUpdate(HttpClient http)
+	{
+		try
+		{
+			using CancellationTokenSource timeout = new CancellationTokenSource(TimeSpan.FromSeconds(3));
+			RavvedimentoCalc.ApplicationUpdate update = System.Net.Http.Json.HttpClientJsonExtensions.GetFromJsonAsync<RavvedimentoCalc.ApplicationUpdate>(http, "update", timeout.Token).GetAwaiter().GetResult();
+			return update is { Available: true } && Version.Parse(update.Version) > CurrentVersion ? update : null;
+		}
+		catch (Exception)
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// Downloads the package to a temporary file, checks its size, SHA-256 and signer key, and gives its path.
+	/// </summary>
+	internal static string Download(HttpClient http, RavvedimentoCalc.ApplicationUpdate update)
+	{
+		byte[] package = http.GetByteArrayAsync(update.Url).GetAwaiter().GetResult();
+		if (package.LongLength != update.SizeBytes)
+		{
+			throw new InvalidDataException("La dimensione del pacchetto scaricato non corrisponde.");
+		}
+		if (!string.Equals(Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(package)), update.Sha256, StringComparison.OrdinalIgnoreCase))
+		{
+			throw new InvalidDataException("L'impronta SHA-256 del pacchetto scaricato non corrisponde.");
+		}
+		string path = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(http.BaseAddress, update.Url).LocalPath));
+		File.WriteAllBytes(path, package);
+		if (!string.Equals(AuthenticodeHelper.ComputeSignerKeyHash(path), update.PublisherKey, StringComparison.OrdinalIgnoreCase))
+		{
+			throw new InvalidDataException("Il pacchetto non è firmato con la chiave dell'editore.");
+		}
+		return path;
 	}
 }

@@ -6,15 +6,32 @@ It logs every request it receives (method, path, body) to standard output.
 """
 import argparse
 import json
+import os
 import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 # (method, path prefix, handler(request, body) -> (status, content type, bytes))
 ROUTES = []
+# Folder given by --update-dir: the update service serves its files.
+UPDATE_DIR = None
 
 
 def reply_json(status, payload):
     return status, "application/json", json.dumps(payload).encode("utf-8")
+
+
+def update_file(request, body):
+    """Update service: GET /update gives the release description (release.json of --update-dir),
+    GET /update/NAME the file NAME of that folder (the package the description's url names)."""
+    name = os.path.basename(request.path.split("?")[0][len("/update"):]) or "release.json"
+    path = os.path.join(UPDATE_DIR or "", name)
+    if not UPDATE_DIR or not os.path.isfile(path):
+        return reply_json(404, {"code": "NO_UPDATE", "message": "Nessun aggiornamento pubblicato."})
+    with open(path, "rb") as file:
+        return 200, "application/json" if name.endswith(".json") else "application/octet-stream", file.read()
+
+
+ROUTES.append(("GET", "/update", update_file))
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -43,7 +60,10 @@ class Handler(BaseHTTPRequestHandler):
 def main():
     parser = argparse.ArgumentParser(description=__doc__)
     parser.add_argument("--port", type=int, default=8765)
+    parser.add_argument("--update-dir", help="folder with release.json and the package it names")
     args = parser.parse_args()
+    global UPDATE_DIR
+    UPDATE_DIR = args.update_dir
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     print(f"stand-in listening on http://127.0.0.1:{args.port}", flush=True)
     server.serve_forever()
