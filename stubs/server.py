@@ -6,11 +6,14 @@ It logs every request it receives (method, path, body) to standard output.
 """
 import argparse
 import json
+import os
 import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 # (method, path prefix, handler(request, body) -> (status, content type, bytes))
 ROUTES = []
+# Folder given by --update-dir: the update service serves its files.
+UPDATE_DIR = None
 
 
 def reply_json(status, payload):
@@ -19,7 +22,6 @@ def reply_json(status, payload):
 
 # Treasury salary service stand-in: GET /salary/numbers?nid=...&year=... answers the salary numbers
 # (the four gross amounts) that stubs/salaries.json holds for that national id and year.
-import os
 from urllib.parse import parse_qs, urlsplit
 
 SALARIES = os.path.join(os.path.dirname(os.path.abspath(__file__)), "salaries.json")
@@ -38,6 +40,18 @@ def salary_numbers(request, body):
 
 
 ROUTES.append(("GET", "/salary/numbers", salary_numbers))
+def update_file(request, body):
+    """Update service: GET /update gives the release description (release.json of --update-dir),
+    GET /update/NAME the file NAME of that folder (the package the description's url names)."""
+    name = os.path.basename(request.path.split("?")[0][len("/update"):]) or "release.json"
+    path = os.path.join(UPDATE_DIR or "", name)
+    if not UPDATE_DIR or not os.path.isfile(path):
+        return reply_json(404, {"code": "NO_UPDATE", "message": "Nessun aggiornamento pubblicato."})
+    with open(path, "rb") as file:
+        return 200, "application/json" if name.endswith(".json") else "application/octet-stream", file.read()
+
+
+ROUTES.append(("GET", "/update", update_file))
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -66,7 +80,10 @@ class Handler(BaseHTTPRequestHandler):
 def main():
     parser = argparse.ArgumentParser(description=__doc__)
     parser.add_argument("--port", type=int, default=8765)
+    parser.add_argument("--update-dir", help="folder with release.json and the package it names")
     args = parser.parse_args()
+    global UPDATE_DIR
+    UPDATE_DIR = args.update_dir
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     print(f"stand-in listening on http://127.0.0.1:{args.port}", flush=True)
     server.serve_forever()
