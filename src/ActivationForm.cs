@@ -206,6 +206,40 @@ public sealed partial class ActivationForm : Form
         }
     }
 
+    private void InitializeComponent()
+    {
+        this.label1 = new Label();
+        this.textBoxEmail = new TextBox();
+        this.label2 = new Label();
+        this.buttonRegister = new Button();
+        this.labelVersion = new Label();
+        this.labelResult = new Label();
+        base.SuspendLayout();
+        this.label1.AutoSize = true;
+        this.label1.Location = new Point(50, 24);
+        this.label1.Text = "Email:";
+        this.textBoxEmail.Location = new Point(142, 21);
+        this.textBoxEmail.Size = new Size(300, 23);
+        this.label2.AutoSize = true;
+        this.label2.Location = new Point(50, 56);
+        this.label2.Text = "Utente già registrato? Premere 'Attiva licenza'.";
+        this.buttonRegister.Location = new Point(142, 78);
+        this.buttonRegister.Size = new Size(300, 32);
+        this.buttonRegister.Text = "Attiva licenza";
+        this.labelVersion.AutoSize = true;
+        this.labelVersion.Location = new Point(50, 118);
+        this.labelResult.AutoSize = true;
+        this.labelResult.Location = new Point(50, 118);
+        base.ClientSize = new Size(500, 140);
+        base.Controls.AddRange(new Control[] { this.label1, this.textBoxEmail, this.label2, this.buttonRegister, this.labelVersion, this.labelResult });
+        base.FormBorderStyle = FormBorderStyle.FixedDialog;
+        base.MaximizeBox = false;
+        base.StartPosition = FormStartPosition.CenterScreen;
+        this.Text = "Registrazione";
+        base.ResumeLayout(false);
+        base.PerformLayout();
+    }
+
     /// <summary>
     /// components holds designer-created resources and is null when there are none.
     /// </summary>

@@ -114,6 +114,22 @@ internal static class Program
 	{
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
-		Application.Run(new MainForm());
+		if (Licensed(() =>
+		{
+			using ActivationForm activation = new ActivationForm();
+			return activation.ShowDialog();
+		}))
+		{
+			Application.Run(new MainForm());
+		}
+	}
+
+	/// <summary>
+	/// The licence check at the start: a stored token that passes for this device, or else a
+	/// registration that ends with OK.
+	/// </summary>
+	internal static bool Licensed(Func<DialogResult> register)
+	{
+		return LicenseManager.CheckLicense(LicenseManager.LoadActivationToken(), LicenseManager.GetDeviceHash(), false).IsValid() || register() == DialogResult.OK;
 	}
 }

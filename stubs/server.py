@@ -3,6 +3,11 @@
 
 One small HTTP program bound to 127.0.0.1; each service it stands in for adds its routes to ROUTES.
 It logs every request it receives (method, path, body) to standard output.
+
+- Registration service (AuthService.svc/RegisterUser): a licence server, so it always refuses, by
+  what it has seen since it started: a licence key (device hash) first seen with another email
+  gets 409 LICENSE_ALREADY_REGISTERED_FOR_DIFFERENT_USER, any other request an error status with
+  a JSON code and message.
 """
 import argparse
 import json
@@ -15,6 +20,30 @@ ROUTES = []
 
 def reply_json(status, payload):
     return status, "application/json", json.dumps(payload).encode("utf-8")
+
+
+# Registration service: the first email seen for each licence key.
+registered = {}
+
+
+def register_user(request, body):
+    try:
+        data = json.loads(body)
+        email, key = data["email"].strip(), data["licenseKey"].strip()
+    except (ValueError, KeyError, TypeError, AttributeError):
+        email = key = ""
+    if not email or not key:
+        return reply_json(400, {"code": "INVALID_REQUEST", "message": "Servono email e licenseKey."})
+    first = registered.setdefault(key, email)
+    print(f"registrazione: licenza {key} di {first}, richiesta da {email}: rifiutata", flush=True)
+    if first.lower() != email.lower():
+        return reply_json(409, {"code": "LICENSE_ALREADY_REGISTERED_FOR_DIFFERENT_USER",
+                                "message": "Licenza già registrata con un altro indirizzo email."})
+    return reply_json(403, {"code": "REGISTRATION_REFUSED",
+                            "message": "Registrazione rifiutata: il servizio sostitutivo non rilascia licenze."})
+
+
+ROUTES.append(("POST", "/registrazione/AuthService.svc/RegisterUser", register_user))
 
 
 class Handler(BaseHTTPRequestHandler):

@@ -17,7 +17,7 @@ namespace RavvedimentoCalc.Properties {
             }
         }
         
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://license.example:8443")]
         public string ServerUrl {
@@ -26,6 +26,18 @@ namespace RavvedimentoCalc.Properties {
             }
             set {
                 this["ServerUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://registrazione.example/registrazione")]
+        public string RegistrationUrl {
+            get {
+                return ((string)(this["RegistrationUrl"]));
+            }
+            set {
+                this["RegistrationUrl"] = value;
             }
         }
     }
