@@ -20,6 +20,14 @@ internal sealed partial class ActivationClient: IDisposable {
         this.validateLicense = validateLicense;
     }
 
+    /// <summary>
+    /// The program's own client: its HttpClient on the ServerUrl setting, this device's hash, and
+    /// LicenseManager's licence store and check.
+    /// </summary>
+    internal ActivationClient() : this(new HttpClient { BaseAddress = new Uri(RavvedimentoCalc.Properties.Settings.Default.ServerUrl) }, RavvedimentoCalc.Properties.Settings.Default.ServerUrl, LicenseManager.GetDeviceHash, LicenseManager.LoadActivationToken, LicenseManager.SaveActivationToken, LicenseManager.CheckLicense) {
+        this.ownsHttpClient = true;
+    }
+
     public void Dispose() {
         if (ownsHttpClient) {
             this.httpClient.Dispose();
@@ -140,7 +148,7 @@ internal sealed partial class ActivationClient: IDisposable {
         }
     }
 
-    private async Task<ReleaseInfo> CheckServerAsync(CancellationToken cancellationToken) {
+    internal async Task<ReleaseInfo> CheckServerAsync(CancellationToken cancellationToken) {
         using JsonDocument document = await this.SendAsync(new HttpRequestMessage(HttpMethod.Get, TextLookup.Get(1156058128)), cancellationToken);
         JsonElement section = document.RootElement.GetProperty(TextLookup.Get(1156058319)).GetProperty(TextLookup.Get(1156139358));
         // All three fields must match before availability is read. Otherwise it throws.
@@ -149,6 +157,57 @@ internal sealed partial class ActivationClient: IDisposable {
             || section.GetProperty(TextLookup.Get(1156058252)).GetInt32() != 12
             ? throw new InvalidOperationException(TextLookup.Get(1156058257))
             : new ReleaseInfo(section.GetProperty(TextLookup.Get(1156058459)).GetBoolean(), section.GetProperty(TextLookup.Get(1156058459)).GetBoolean() ? TextLookup.Get(1156058595) : TextLookup.Get(1156058477));
+    }
+
+    /// <summary>
+    /// A pending request is one whose state file exists.
+    /// </summary>
+    internal bool HasStoredLicense() => File.Exists(this.GetStatePath());
+
+    private TokenRequest LoadStoredLicense() => JsonSerializer.Deserialize<TokenRequest>(File.ReadAllText(this.GetStatePath()), ApiConfig.ActivationJsonOptions);
+
+    private string GetStatePath() => Path.Combine(LicenseManager.DataFolder, "richiesta.json");
+
+    private string GetLicensePath() => Path.Combine(LicenseManager.DataFolder, "licenza.json");
+
+    private void WriteJson<T>(string path, T value) {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, JsonSerializer.Serialize(value));
+    }
+
+    /// <summary>
+    /// Held for the whole operation: another instance of the program opening it meanwhile fails
+    /// instead of touching the state file too.
+    /// </summary>
+    private FileStream OpenLockFile() {
+        Directory.CreateDirectory(LicenseManager.DataFolder);
+        return new FileStream(Path.Combine(LicenseManager.DataFolder, "richiesta.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+    }
+
+    private static HttpRequestMessage CreatePost<T>(string path, T body) {
+        return new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(JsonSerializer.Serialize(body), System.Text.Encoding.UTF8, "application/json") };
+    }
+
+    /// <summary>
+    /// The approval page of a request: the address the server gives, followed by the request id.
+    /// </summary>
+    private static Uri BuildUri(string url, string id) => new(url + Uri.EscapeDataString(id));
+
+    /// <summary>
+    /// A reply that names a request must name this one, or it is not taken.
+    /// </summary>
+    private static void UpdateFromResponse(JsonElement root, TokenRequest request) {
+        if (root.TryGetProperty("id", out JsonElement id) && id.GetString() != request.Id) {
+            throw new InvalidOperationException("Risposta del server riferita a un'altra richiesta.");
+        }
+    }
+
+    /// <summary>
+    /// The licence as stored in its record: protected for the current user, with keyBytes as
+    /// entropy, in base64.
+    /// </summary>
+    private static string EncodeLicense(string license) {
+        return Convert.ToBase64String(System.Security.Cryptography.ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(license), keyBytes, System.Security.Cryptography.DataProtectionScope.CurrentUser));
     }
 
     private async Task<JsonDocument> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) {
@@ -200,3 +259,17 @@ internal sealed partial class ActivationClient: IDisposable {
         return JsonDocument.Parse(buffer.ToArray());
     }
 }
+
+/// <summary>
+/// Whether the licence server takes requests now, and the text that says so.
+/// </summary>
+internal sealed record ReleaseInfo(bool Available, string Message) {
+    internal bool IsAvailable() => this.Available;
+
+    internal string GetMessage() => this.Message;
+}
+
+/// <summary>
+/// The empty JSON body of a request that carries nothing.
+/// </summary>
+internal sealed class NullMarker;

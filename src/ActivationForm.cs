@@ -226,6 +226,7 @@ public sealed partial class ActivationForm : Form
         this.buttonRegister.Location = new Point(142, 78);
         this.buttonRegister.Size = new Size(300, 32);
         this.buttonRegister.Text = "Attiva licenza";
+        this.buttonRegister.Click += this.buttonRegister_Click;
         this.labelVersion.AutoSize = true;
         this.labelVersion.Location = new Point(50, 118);
         this.labelResult.AutoSize = true;
@@ -238,6 +239,15 @@ public sealed partial class ActivationForm : Form
         this.Text = "Registrazione";
         base.ResumeLayout(false);
         base.PerformLayout();
+    }
+
+    /// <summary>
+    /// 'Attiva licenza': the licence access request window.
+    /// </summary>
+    private void buttonRegister_Click(object sender, EventArgs e)
+    {
+        using UpdateForm form = new UpdateForm();
+        form.ShowDialog(this);
     }
 
     /// <summary>

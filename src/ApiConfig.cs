@@ -14,7 +14,7 @@ internal static class ApiConfig
     /// Strict parsing: property names must match case exactly, unknown properties fail, and nesting
     /// deeper than 8 levels is rejected.
     /// </summary>
-    private static readonly JsonSerializerOptions ActivationJsonOptions = new JsonSerializerOptions
+    internal static readonly JsonSerializerOptions ActivationJsonOptions = new JsonSerializerOptions
     {
         PropertyNameCaseInsensitive = false,
         UnmappedMemberHandling = JsonUnmappedMemberHandling.Disallow,

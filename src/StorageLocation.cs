@@ -1,5 +1,7 @@
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 
 internal sealed class StorageLocation
 {
@@ -17,5 +19,18 @@ internal sealed class StorageLocation
       "cache.dat");
     // An injected clock lets callers fix the time; the default reads UTC.
     _clock = clock ?? (() => DateTimeOffset.UtcNow);
+  }
+
+  /// <summary>
+  /// Records the consent (or its refusal) to the document of the given version and text as a
+  /// TermsReceipt in cache.dat, protected for the current user with Entropy.
+  /// </summary>
+  internal void afi(bool accepted, string documentVersion, string text)
+  {
+    RavvedimentoCalc.TermsReceipt receipt = new(1, Application.ProductName, documentVersion,
+      Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))), _clock(), Application.ProductVersion,
+      Environment.UserName, LicenseManager.GetDeviceHash(), accepted ? "consenso" : "rifiuto");
+    Directory.CreateDirectory(Path.GetDirectoryName(_path));
+    File.WriteAllBytes(_path, ProtectedData.Protect(JsonSerializer.SerializeToUtf8Bytes(receipt), Entropy, DataProtectionScope.CurrentUser));
   }
 }

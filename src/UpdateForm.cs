@@ -156,6 +156,52 @@ internal sealed partial class UpdateForm : Form
         FormClosed += bvk;
     }
 
+    /// <summary>
+    /// The consent box and the closing of the form: a tick changes which buttons are on; closing
+    /// stops the polling.
+    /// </summary>
+    private void bvk(object sender, EventArgs e)
+    {
+        if (e is FormClosedEventArgs)
+            _pollTimer.Stop();
+        else
+            cuy();
+    }
+
+    /// <summary>
+    /// True once a licence has arrived.
+    /// </summary>
+    private bool bvk() => _stateFlag;
+
+    private void bvk(bool licensed) => _stateFlag = licensed;
+
+    /// <summary>
+    /// Nothing runs while busy or once licensed. A new request needs the consent box ticked, a
+    /// pending one can be sent again or reset; verify is always there.
+    /// </summary>
+    private void cuy()
+    {
+        bool idle = !_busy && !bvk();
+        bool pending = _client.HasStoredLicense();
+        _consentCheckBox.Enabled = idle && !pending;
+        _requestButton.Enabled = idle && (pending || _consentCheckBox.Checked);
+        _verifyButton.Enabled = idle;
+        _resetButton.Enabled = idle && pending;
+    }
+
+    /// <summary>
+    /// Releases what the form owns, once: the cancellation source and a client it created.
+    /// </summary>
+    private void cvb()
+    {
+        if (_closed)
+            return;
+        _closed = true;
+        _cancellation.Dispose();
+        if (_ownsClient)
+            _client.Dispose();
+    }
+
     protected override void Dispose(bool disposing)
     {
         // When an operation is still running, cvb() is left to that operation's finally block,
@@ -205,13 +251,13 @@ internal sealed partial class UpdateForm : Form
         cuy();
         try
         {
-            ReleaseInfo release = await _client.app(_cancellation.Token);
+            ReleaseInfo release = await _client.CheckServerAsync(_cancellation.Token);
             // The form may have been closed during the await, so controls are not touched after
             // disposal.
             if (IsDisposed)
                 return;
-            _releaseAvailable = release.cqn();
-            _statusLabel.Text = release.cqo();
+            _releaseAvailable = release.IsAvailable();
+            _statusLabel.Text = release.GetMessage();
         }
         catch (Exception exception) when (exception is not OutOfMemoryException)
         {
@@ -227,8 +273,9 @@ internal sealed partial class UpdateForm : Form
                 cuy();
         }
 
-        // The initial check runs only when _client.cpi() is true and the form is still open.
-        if (IsDisposed || !_client.cpi())
+        // The initial check runs only when _client.HasStoredLicense() is true and the form is still
+        // open.
+        if (IsDisposed || !_client.HasStoredLicense())
             return;
         await CheckAccessAsync(false);
     }
@@ -242,7 +289,7 @@ internal sealed partial class UpdateForm : Form
         cuy();
         try
         {
-            await _client.cpm(_cancellation.Token);
+            await _client.ReleaseDeviceAsync(_cancellation.Token);
             if (!IsDisposed)
             {
                 _pollTimer.Stop();
@@ -271,7 +318,7 @@ internal sealed partial class UpdateForm : Form
 
         // A new request needs the consent box ticked, and the storage write must succeed first; if
         // the write throws, no client call is made.
-        if (requestNew && !_client.cpi())
+        if (requestNew && !_client.HasStoredLicense())
         {
             if (!_consentCheckBox.Checked)
             {
@@ -295,14 +342,14 @@ internal sealed partial class UpdateForm : Form
         try
         {
             Attachment result = requestNew
-                ? await _client.cpl(_cancellation.Token)
-                : await _client.apq(_cancellation.Token);
+                ? await _client.ActivateDeviceAsync(_cancellation.Token)
+                : await _client.ValidateLicenseAsync(_cancellation.Token);
             if (IsDisposed)
                 return;
-            _statusLabel.Text = result.cmh();
-            bvk(result.cmg());
-            if (result.cmi() is not null)
-                Process.Start(new ProcessStartInfo(result.cmi().AbsoluteUri) { UseShellExecute = true });
+            _statusLabel.Text = result.Message;
+            bvk(result.Success);
+            if (result.Link is not null)
+                Process.Start(new ProcessStartInfo(result.Link.AbsoluteUri) { UseShellExecute = true });
 
             if (bvk())
             {
@@ -310,9 +357,10 @@ internal sealed partial class UpdateForm : Form
                 _statusLabel.ForeColor = Color.DarkGreen;
                 _versionLabel.Text = MessageText.brd();
             }
-            else if (_client.cpi())
+            else if (_client.HasStoredLicense())
             {
-                // Polling continues while bvk() is false and the client still reports cpi().
+                // Polling continues while bvk() is false and the client still reports
+                // HasStoredLicense().
                 _pollTimer.Start();
             }
         }
@@ -337,5 +385,39 @@ internal sealed partial class UpdateForm : Form
             else
                 cuy();
         }
+    }
+}
+
+internal static class MessageText
+{
+    /// <summary>
+    /// The licence status line: until when the stored licence holds on this device, or that there
+    /// is none.
+    /// </summary>
+    internal static string brd()
+    {
+        CounterKey key = LicenseManager.CheckLicense(LicenseManager.LoadActivationToken(), LicenseManager.GetDeviceHash(), false);
+        return key.IsValid()
+            ? "Licenza attiva fino al " + DateTimeOffset.FromUnixTimeSeconds(key.GetExpiry()).ToLocalTime().ToString("d")
+            : "Nessuna licenza attiva su questo dispositivo.";
+    }
+
+    /// <summary>
+    /// The text the user consents to with the box, recorded with the consent.
+    /// </summary>
+    internal static string bre()
+    {
+        return "Acconsento all'invio dell'identificativo di questo dispositivo al server delle licenze per la richiesta di accesso.";
+    }
+}
+
+internal static class VersionPanel
+{
+    /// <summary>
+    /// The program version and this device's identifier, as sent to the licence server.
+    /// </summary>
+    internal static Control ajy(Form owner)
+    {
+        return new Label { AutoSize = true, Text = $"Versione: {owner.ProductVersion}\r\nDispositivo: {LicenseManager.GetDeviceHash()}" };
     }
 }

@@ -8,6 +8,9 @@ It logs every request it receives (method, path, body) to standard output.
   what it has seen since it started: a licence key (device hash) first seen with another email
   gets 409 LICENSE_ALREADY_REGISTERED_FOR_DIFFERENT_USER, any other request an error status with
   a JSON code and message.
+- Licence server (ServerUrl): its paths are hidden strings, blank here, so it answers at the root
+  (the longest matching prefix wins, so it takes only what no other route does). As a licence
+  server it always refuses: status check, access request, verify and reset alike.
 """
 import argparse
 import json
@@ -46,12 +49,21 @@ def register_user(request, body):
 ROUTES.append(("POST", "/registrazione/AuthService.svc/RegisterUser", register_user))
 
 
+def licence_server(request, body):
+    print(f"server licenze: {request.command} {request.path} rifiutata", flush=True)
+    return reply_json(403, {"status": "refused", "code": "LICENSE_REFUSED",
+                            "message": "Il server delle licenze sostitutivo non concede licenze."})
+
+
+ROUTES += [("GET", "/", licence_server), ("POST", "/", licence_server)]
+
+
 class Handler(BaseHTTPRequestHandler):
     def handle_any(self):
         length = int(self.headers.get("Content-Length") or 0)
         body = self.rfile.read(length) if length else b""
         print(f"{self.command} {self.path} {body.decode('utf-8', 'replace')}", flush=True)
-        for method, prefix, handler in ROUTES:
+        for method, prefix, handler in sorted(ROUTES, key=lambda route: -len(route[1])):
             if method == self.command and self.path.startswith(prefix):
                 status, content_type, data = handler(self, body)
                 break

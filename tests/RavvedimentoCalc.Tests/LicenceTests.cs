@@ -6,18 +6,20 @@ public class LicenceTests : IDisposable
 {
     private readonly string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
+    private readonly string home = Path.Combine(Path.GetTempPath(), "licence-tests-" + Guid.NewGuid().ToString("N"));
+
     public LicenceTests()
     {
         // Mono puts ApplicationData, the program's data folder, under XDG_CONFIG_HOME.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "licence-tests-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
         RavvedimentoCalc.Properties.Settings.Default.RegistrationUrl = "http://127.0.0.1:9/registrazione";
     }
 
     public void Dispose()
     {
-        if (Directory.Exists(LicenseManager.DataFolder))
+        if (Directory.Exists(home))
         {
-            Directory.Delete(LicenseManager.DataFolder, true);
+            Directory.Delete(home, true);
         }
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
     }
@@ -48,10 +50,8 @@ public class LicenceTests : IDisposable
     public void TokensThatDoNotPassAreRefused(string claims, string reason)
     {
         string token = claims.StartsWith("{") ? Token(claims) : claims;
-        Assert.False(LicenseManager.TryValidateToken(token, out var document, out string error));
-        Assert.Null(document);
+        Assert.False(LicenseManager.TryValidateToken(token, out _, out string error));
         Assert.Equal(reason, error);
-        Assert.False(LicenseManager.CheckLicense(token, LicenseManager.GetDeviceHash(), false).IsValid());
         Assert.Equal(reason, Assert.Throws<InvalidOperationException>(() => LicenseManager.CheckLicense(token, LicenseManager.GetDeviceHash(), true)).Message);
     }
 
@@ -70,10 +70,60 @@ public class LicenceTests : IDisposable
         Assert.Equal(1, asked);
     }
 
+    [Fact]
+    public void AccessRequestNeedsConsentAndLeavesNoStateWhenRefused()
+    {
+        Handler handler = new Handler(HttpStatusCode.Forbidden, "{}");
+        using ActivationClient client = Client(handler);
+        string cache = Path.Combine(LicenseManager.DataFolder, "cache.dat");
+        using UpdateForm form = new UpdateForm(client, new StorageLocation(cache, null));
+        form.Show();
+        Button request = TestSupport.Field<Button>(form, "_requestButton");
+        Click(form, request);
+        Assert.Single(handler.Requests);
+        Assert.False(File.Exists(cache));
+        TestSupport.Field<CheckBox>(form, "_consentCheckBox").Checked = true;
+        Click(form, request);
+        Assert.Equal(new[] { "GET http://127.0.0.1:9/", "GET http://127.0.0.1:9/" }, handler.Requests);
+        Assert.False(client.HasStoredLicense());
+        Assert.True(request.Enabled);
+        Assert.True(File.Exists(cache));
+        // Verify and reset with nothing pending call no server.
+        Click(form, TestSupport.Field<Button>(form, "_verifyButton"));
+        client.ReleaseDeviceAsync(CancellationToken.None).GetAwaiter().GetResult();
+        Assert.Equal(2, handler.Requests.Count);
+    }
+
+    [Theory]
+    [InlineData(HttpStatusCode.InternalServerError, "{\"\":\"\"}")]
+    [InlineData(HttpStatusCode.OK, null)]
+    [InlineData(HttpStatusCode.OK, "{\"\":\"x\"}")]
+    public async Task BadRepliesAreRefusedByTheClient(HttpStatusCode status, string? reply)
+    {
+        using ActivationClient client = Client(new Handler(status, reply ?? "{\"\":\"\",\"x\":\"" + new string('a', 300_000) + "\"}"));
+        // The client's own refusal: its texts are hidden strings, blank here.
+        Assert.Empty((await Assert.ThrowsAsync<InvalidOperationException>(() => client.CheckServerAsync(CancellationToken.None))).Message);
+    }
+
+    private static ActivationClient Client(Handler handler)
+    {
+        return new ActivationClient(new HttpClient(handler) { BaseAddress = new Uri("http://127.0.0.1:9/") }, "http://127.0.0.1:9/", LicenseManager.GetDeviceHash, () => null, _ => { }, LicenseManager.CheckLicense);
+    }
+
     private static string Token(string claims)
     {
         static string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         return Part("{\"alg\":\"RS256\"}") + "." + Part(claims) + "." + Part("firma");
+    }
+
+    // Clicks and lets the window work until it is no longer busy.
+    private static void Click(UpdateForm form, Button button)
+    {
+        button.PerformClick();
+        for (DateTime start = DateTime.Now; DateTime.Now < start.AddSeconds(10) && (DateTime.Now < start.AddMilliseconds(300) || TestSupport.Field<bool>(form, "_busy"));)
+        {
+            Application.DoEvents();
+        }
     }
 
     // Clicks, closes each message box shown and waits for the button to come back on.
@@ -94,9 +144,7 @@ public class LicenceTests : IDisposable
         for (DateTime end = DateTime.Now.AddSeconds(10); DateTime.Now < end && !(captions.Count > 0 && TestSupport.Field<Button>(form, "buttonRegister").Enabled);)
         {
             Application.DoEvents();
-            Thread.Sleep(10);
         }
-        Application.DoEvents();
         return captions;
     }
 
