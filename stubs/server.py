@@ -3,6 +3,14 @@
 
 One small HTTP program bound to 127.0.0.1; each service it stands in for adds its routes to ROUTES.
 It logs every request it receives (method, path, body) to standard output.
+
+- Registration service (AuthService.svc/RegisterUser): a licence server, so it always refuses, by
+  what it has seen since it started: a licence key (device hash) first seen with another email
+  gets 409 LICENSE_ALREADY_REGISTERED_FOR_DIFFERENT_USER, any other request an error status with
+  a JSON code and message.
+- Licence server (ServerUrl): its paths are hidden strings, blank here, so it answers at the root
+  (the longest matching prefix wins, so it takes only what no other route does). As a licence
+  server it always refuses: status check, access request, verify and reset alike.
 """
 import argparse
 import json
@@ -52,6 +60,37 @@ def update_file(request, body):
 
 
 ROUTES.append(("GET", "/update", update_file))
+# Registration service: the first email seen for each licence key.
+registered = {}
+
+
+def register_user(request, body):
+    try:
+        data = json.loads(body)
+        email, key = data["email"].strip(), data["licenseKey"].strip()
+    except (ValueError, KeyError, TypeError, AttributeError):
+        email = key = ""
+    if not email or not key:
+        return reply_json(400, {"code": "INVALID_REQUEST", "message": "Servono email e licenseKey."})
+    first = registered.setdefault(key, email)
+    print(f"registrazione: licenza {key} di {first}, richiesta da {email}: rifiutata", flush=True)
+    if first.lower() != email.lower():
+        return reply_json(409, {"code": "LICENSE_ALREADY_REGISTERED_FOR_DIFFERENT_USER",
+                                "message": "Licenza già registrata con un altro indirizzo email."})
+    return reply_json(403, {"code": "REGISTRATION_REFUSED",
+                            "message": "Registrazione rifiutata: il servizio sostitutivo non rilascia licenze."})
+
+
+ROUTES.append(("POST", "/registrazione/AuthService.svc/RegisterUser", register_user))
+
+
+def licence_server(request, body):
+    print(f"server licenze: {request.command} {request.path} rifiutata", flush=True)
+    return reply_json(403, {"status": "refused", "code": "LICENSE_REFUSED",
+                            "message": "Il server delle licenze sostitutivo non concede licenze."})
+
+
+ROUTES += [("GET", "/", licence_server), ("POST", "/", licence_server)]
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -59,7 +98,7 @@ class Handler(BaseHTTPRequestHandler):
         length = int(self.headers.get("Content-Length") or 0)
         body = self.rfile.read(length) if length else b""
         print(f"{self.command} {self.path} {body.decode('utf-8', 'replace')}", flush=True)
-        for method, prefix, handler in ROUTES:
+        for method, prefix, handler in sorted(ROUTES, key=lambda route: -len(route[1])):
             if method == self.command and self.path.startswith(prefix):
                 status, content_type, data = handler(self, body)
                 break

@@ -17,7 +17,7 @@ namespace RavvedimentoCalc.Properties {
             }
         }
         
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://license.example:8443")]
         public string ServerUrl {
@@ -35,6 +35,18 @@ namespace RavvedimentoCalc.Properties {
         public string TreasuryServiceUrl {
             get {
                 return ((string)(this["TreasuryServiceUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://registrazione.example/registrazione")]
+        public string RegistrationUrl {
+            get {
+                return ((string)(this["RegistrationUrl"]));
+            }
+            set {
+                this["RegistrationUrl"] = value;
             }
         }
     }
