@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
 
 internal sealed partial class DateRangeForm : Form
@@ -67,7 +70,7 @@ internal sealed partial class DateRangeForm : Form
     private readonly Label frameworkNoticeLabel = new() { Name = "FrameworkNotice", Dock = DockStyle.Fill, ForeColor = System.Drawing.Color.Firebrick };
     private readonly Button openExcelButton = new() { Text = "Apri file Excel (zaz)", AutoSize = true, Enabled = false };
     private readonly InputErrorHighlighter errorHighlighter;
-    private OrderRequest orderRequest;
+    private Shipment orderRequest;
 
     internal DateRangeForm(decimal amount, DateTime start, DateTime end)
     {
@@ -222,7 +225,178 @@ internal sealed partial class DateRangeForm : Form
         this.Shown += this.OnShown;
         this.LoadDefaults();
         this.RefreshPreview();
-        ControlTreeExtensions.ayb(this);
+        ControlTreeExtensions.ApplyAccessibilityTheme(this);
+    }
+
+    private void OnInputChanged()
+    {
+        this.RefreshPreview();
+    }
+
+    private void OnRecalculate(object sender, EventArgs e)
+    {
+        this.RefreshPreview();
+    }
+
+    private void OnOperationChanged(object sender, EventArgs e)
+    {
+        this.RefreshPreview();
+    }
+
+    private void OnSanctionChanged(object sender, EventArgs e)
+    {
+        this.RefreshPreview();
+    }
+
+    private void OnYearChanged(object sender, EventArgs e)
+    {
+        this.RefreshPreview();
+    }
+
+    private void OnShown(object sender, EventArgs e)
+    {
+        this.operationCombo.Focus();
+    }
+
+    /// <summary>
+    /// The tax year defaults to the year of the start date; the optional dates, when ticked, start
+    /// from the two dates of the main window.
+    /// </summary>
+    private void LoadDefaults()
+    {
+        this.yearBox.Text = this.startDate.Year.ToString(CultureInfo.InvariantCulture);
+        this.restartPicker.Value = this.startDate;
+        this.resumptionPicker.Value = this.endDate;
+    }
+
+    /// <summary>
+    /// Checks the inputs and marks the wrong ones with the reason, or computes the late payment
+    /// and writes it out. The causale picks the sanction rule in the order of ProcedureStatus; the
+    /// 30% check box cuts the base by 30%, the other one runs the calculation from 1 July of the
+    /// year to two months after the payment.
+    /// </summary>
+    private void RefreshPreview()
+    {
+        CultureInfo it = CultureInfo.GetCultureInfo("it-IT");
+        this.orderRequest = null;
+        this.openExcelButton.Enabled = false;
+        this.previewBox.Clear();
+        this.frameworkNoticeLabel.Text = string.Empty;
+        bool yearOk = int.TryParse(this.yearBox.Text, NumberStyles.None, it, out int year) && year >= 1000 && this.yearBox.Text.Length == 4;
+        bool paidOk = decimal.TryParse(this.sanctionBox.Text, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, it, out decimal paid);
+        DateTime payment = this.paymentPicker.Value.Date;
+        (Control Control, bool Ok, string Reason)[] checks =
+        [
+            (this.yearBox, yearOk, "L'anno deve avere quattro cifre."),
+            (this.sanctionBox, paidOk, "Importo versato non valido."),
+            (this.paymentPicker, payment >= this.startDate, $"Il versamento non può precedere il {this.startDate:dd/MM/yyyy}."),
+        ];
+        foreach ((Control control, bool ok, string reason) in checks)
+        {
+            this.errorHighlighter.SetError(control, ok ? string.Empty : reason);
+        }
+        this.statusLabel.Text = string.Join(" ", checks.Where(c => !c.Ok).Select(c => c.Reason));
+        if (this.statusLabel.Text.Length > 0)
+        {
+            return;
+        }
+
+        // Plain entries carry their code as the first word.
+        object item = this.operationCombo.SelectedItem;
+        LookupKey key = item as LookupKey;
+        Shipment request = new(key?.GetCode() ?? item.ToString().Split(' ')[0], this.amount, paid, this.startDate, payment,
+            new DateTime(year, 7, 1), null, null, this.thirtyCheck.Checked, this.methodCheck.Checked, false)
+        {
+            Schedule = new ScheduleWindow((ProcedureStatus)this.sanctionCombo.SelectedIndex,
+                this.restartPicker.Checked ? this.restartPicker.Value.Date : null,
+                this.resumptionPicker.Checked ? this.resumptionPicker.Value.Date : null, false, false),
+            Note = key?.Item2 ?? item.ToString()
+        };
+        decimal share = request.FirstFlag ? 0.7m : 1m;
+        DateTime due = request.SecondFlag ? request.ReferenceDate : request.DueDate;
+        DateTime end = request.SecondFlag ? payment.AddMonths(2) : payment;
+        SearchCriteria criteria = new(request.Note, 1, request.Amount * share, request.SecondAmount * share, due, null, end,
+            this.sanctionCombo.Text, this.sanctionCombo.SelectedIndex, request.Code, false, false, key != null, false, false);
+        OrderSummary summary;
+        try
+        {
+            summary = new ScheduleBuilder(due, end).Build(criteria, request.Schedule.Status);
+        }
+        catch (Exception ex) when (ex is InvalidOperationException or CoverageGapException)
+        {
+            this.frameworkNoticeLabel.Text = ex.Message;
+            return;
+        }
+        TradeRecord sanction = summary.Records[0];
+        List<string> lines =
+        [
+            $"Tributo: {request.Note} (codice {request.Code})",
+            $"Causale: {criteria.Mode}",
+            $"Decorrenza: {sanction.StartDate:dd/MM/yyyy} | Fine calcolo: {sanction.EndDate:dd/MM/yyyy}",
+            $"Giorni di ritardo: {summary.Days}",
+            $"{sanction.Name}: {sanction.Rate.ToString("0.###", it)}% di {summary.Principal.ToString("N2", it)} = {summary.Penalty.ToString("N2", it)}",
+            "Interessi legali:",
+        ];
+        foreach (TradeRecord row in summary.Records.Skip(1))
+        {
+            lines.Add($"  {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}: {row.Days} giorni al {row.Rate.ToString("0.00", it)}% = {row.Amount.ToString("N2", it)}");
+        }
+        lines.Add($"Totale interessi: {summary.Interest.ToString("N2", it)}");
+        lines.Add($"Totale da versare: {summary.Total.ToString("N2", it)}");
+        this.previewBox.Lines = lines.ToArray();
+        this.orderRequest = request;
+        this.openExcelButton.Enabled = true;
+    }
+
+    /// <summary>
+    /// Writes the preview to a file for Excel (CSV) or the browser (HTML), as chosen, and opens it.
+    /// </summary>
+    private void OnOpenWorkbook(object sender, EventArgs e)
+    {
+        if (this.orderRequest == null)
+        {
+            this.statusLabel.Text = "Nessuna anteprima da salvare: correggere i dati e premere Ricalcola.";
+            return;
+        }
+        bool excel = this.aliquoteCombo.SelectedIndex == 0;
+        string path = Path.Combine(Path.GetTempPath(), excel ? "ravvedimento.csv" : "ravvedimento.html");
+        IEnumerable<string> lines = excel
+            ? this.previewBox.Lines.Select(l => "\"" + l.Replace("\"", "\"\"") + "\"")
+            : this.previewBox.Lines.Select(l => WebUtility.HtmlEncode(l) + "<br>");
+        File.WriteAllLines(path, lines, Encoding.UTF8);
+        ControlTreeExtensions.ayc(path);
+    }
+}
+
+/// <summary>
+/// The operations the parametric window lists, by F24 tax code.
+/// </summary>
+internal static class gf
+{
+    internal static readonly IReadOnlyDictionary<string, LookupKey> bay = new Dictionary<string, LookupKey>
+    {
+        ["4001"] = Entry("4001", "IRPEF - saldo", "IRPEF"),
+        ["4033"] = Entry("4033", "IRPEF - primo acconto", "IRPEF"),
+        ["4034"] = Entry("4034", "IRPEF - secondo acconto", "IRPEF"),
+        ["6099"] = Entry("6099", "IVA - saldo annuale", "IVA"),
+        ["6001"] = Entry("6001", "IVA - mensile 01 gennaio", "IVA"),
+        ["6002"] = Entry("6002", "IVA - mensile 02 febbraio", "IVA"),
+        ["6003"] = Entry("6003", "IVA - mensile 03 marzo", "IVA"),
+        ["6004"] = Entry("6004", "IVA - mensile 04 aprile", "IVA"),
+        ["6005"] = Entry("6005", "IVA - mensile 05 maggio", "IVA"),
+        ["6006"] = Entry("6006", "IVA - mensile 06 giugno", "IVA"),
+        ["6007"] = Entry("6007", "IVA - mensile 07 luglio", "IVA"),
+        ["6008"] = Entry("6008", "IVA - mensile 08 agosto", "IVA"),
+        ["6009"] = Entry("6009", "IVA - mensile 09 settembre", "IVA"),
+        ["6010"] = Entry("6010", "IVA - mensile 10 ottobre", "IVA"),
+        ["6011"] = Entry("6011", "IVA - mensile 11 novembre", "IVA"),
+        ["6012"] = Entry("6012", "IVA - mensile 12 dicembre", "IVA"),
+        ["1001"] = Entry("1001", "Ritenute - lavoro dipendente", "Ritenute"),
+    };
+
+    private static LookupKey Entry(string code, string description, string category)
+    {
+        return new LookupKey(code, description, 0, null, 0, DateTime.MinValue, category);
     }
 }
 

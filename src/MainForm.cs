@@ -42,6 +42,27 @@ static class ControlTreeExtensions
 			}
 		}
 	}
+
+	/// <summary>
+	/// Opens a file with the program the system associates with it; a missing file, or one that
+	/// cannot be opened here, is told to the user.
+	/// </summary>
+	internal static void ayc(string path)
+	{
+		if (!File.Exists(path))
+		{
+			MessageBox.Show("File non trovato: " + path, "Apri file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			return;
+		}
+		try
+		{
+			System.Diagnostics.Process.Start(path);
+		}
+		catch (System.ComponentModel.Win32Exception ex)
+		{
+			MessageBox.Show("Impossibile aprire " + path + ": " + ex.Message, "Apri file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+		}
+	}
 }
 
 /// <summary>
@@ -84,6 +105,7 @@ internal sealed class MainForm : Form
 		layout.SetColumnSpan(buttons, 2);
 		Controls.Add(layout);
 		AddButton("Verifica IMU/TASI", amount => new DateRangeDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
+		AddButton("Calcolo parametrico ravvedimento", amount => new DateRangeForm(amount, startPicker.Value, endPicker.Value));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 
