@@ -42,6 +42,27 @@ static class ControlTreeExtensions
 			}
 		}
 	}
+
+	/// <summary>
+	/// Opens a file with the program the system associates with it; a missing file, or one that
+	/// cannot be opened here, is told to the user.
+	/// </summary>
+	internal static void ayc(string path)
+	{
+		if (!File.Exists(path))
+		{
+			MessageBox.Show("File non trovato: " + path, "Apri file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			return;
+		}
+		try
+		{
+			System.Diagnostics.Process.Start(path);
+		}
+		catch (System.ComponentModel.Win32Exception ex)
+		{
+			MessageBox.Show("Impossibile aprire " + path + ": " + ex.Message, "Apri file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+		}
+	}
 }
 
 /// <summary>
@@ -90,6 +111,7 @@ internal sealed class MainForm : Form
 		AddButton("Ravvedimento a schede", amount => new InputForm(amount, DateTime.Today, codeBox.Text, startPicker.Value.Year, endPicker.Value));
 		AddButton("Ravvedimento prospetto", amount => new RenewalDialog(codeBox.Text, amount, startPicker.Value, endPicker.Value));
 		AddButton("Stipendi della tesoreria (arabo)", amount => new ReportEntryForm(codeBox.Text));
+		AddButton("Calcolo parametrico ravvedimento", amount => new DateRangeForm(amount, startPicker.Value, endPicker.Value));
 		ControlTreeExtensions.ApplyAccessibilityTheme(this);
 	}
 
