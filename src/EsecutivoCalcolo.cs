@@ -333,15 +333,8 @@ internal sealed partial class DateRangeForm : Form
             $"Tributo: {request.Note} (codice {request.Code})",
             $"Causale: {criteria.Mode}",
             $"Decorrenza: {sanction.StartDate:dd/MM/yyyy} | Fine calcolo: {sanction.EndDate:dd/MM/yyyy}",
-            $"Giorni di ritardo: {summary.Days}",
-            $"{sanction.Name}: {sanction.Rate.ToString("0.###", it)}% di {summary.Principal.ToString("N2", it)} = {summary.Penalty.ToString("N2", it)}",
-            "Interessi legali:",
         ];
-        foreach (TradeRecord row in summary.Records.Skip(1))
-        {
-            lines.Add($"  {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}: {row.Days} giorni al {row.Rate.ToString("0.00", it)}% = {row.Amount.ToString("N2", it)}");
-        }
-        lines.Add($"Totale interessi: {summary.Interest.ToString("N2", it)}");
+        lines.AddRange(ScheduleBuilder.Describe(summary, it));
         lines.Add($"Totale da versare: {summary.Total.ToString("N2", it)}");
         this.previewBox.Lines = lines.ToArray();
         this.orderRequest = request;
@@ -375,29 +368,24 @@ internal static class gf
 {
     internal static readonly IReadOnlyDictionary<string, LookupKey> bay = new Dictionary<string, LookupKey>
     {
-        ["4001"] = Entry("4001", "IRPEF - saldo", "IRPEF"),
-        ["4033"] = Entry("4033", "IRPEF - primo acconto", "IRPEF"),
-        ["4034"] = Entry("4034", "IRPEF - secondo acconto", "IRPEF"),
-        ["6099"] = Entry("6099", "IVA - saldo annuale", "IVA"),
-        ["6001"] = Entry("6001", "IVA - mensile 01 gennaio", "IVA"),
-        ["6002"] = Entry("6002", "IVA - mensile 02 febbraio", "IVA"),
-        ["6003"] = Entry("6003", "IVA - mensile 03 marzo", "IVA"),
-        ["6004"] = Entry("6004", "IVA - mensile 04 aprile", "IVA"),
-        ["6005"] = Entry("6005", "IVA - mensile 05 maggio", "IVA"),
-        ["6006"] = Entry("6006", "IVA - mensile 06 giugno", "IVA"),
-        ["6007"] = Entry("6007", "IVA - mensile 07 luglio", "IVA"),
-        ["6008"] = Entry("6008", "IVA - mensile 08 agosto", "IVA"),
-        ["6009"] = Entry("6009", "IVA - mensile 09 settembre", "IVA"),
-        ["6010"] = Entry("6010", "IVA - mensile 10 ottobre", "IVA"),
-        ["6011"] = Entry("6011", "IVA - mensile 11 novembre", "IVA"),
-        ["6012"] = Entry("6012", "IVA - mensile 12 dicembre", "IVA"),
-        ["1001"] = Entry("1001", "Ritenute - lavoro dipendente", "Ritenute"),
+        ["4001"] = Registry.Entry("4001", "IRPEF - saldo", "IRPEF"),
+        ["4033"] = Registry.Entry("4033", "IRPEF - primo acconto", "IRPEF"),
+        ["4034"] = Registry.Entry("4034", "IRPEF - secondo acconto", "IRPEF"),
+        ["6099"] = Registry.Entry("6099", "IVA - saldo annuale", "IVA"),
+        ["6001"] = Registry.Entry("6001", "IVA - mensile 01 gennaio", "IVA"),
+        ["6002"] = Registry.Entry("6002", "IVA - mensile 02 febbraio", "IVA"),
+        ["6003"] = Registry.Entry("6003", "IVA - mensile 03 marzo", "IVA"),
+        ["6004"] = Registry.Entry("6004", "IVA - mensile 04 aprile", "IVA"),
+        ["6005"] = Registry.Entry("6005", "IVA - mensile 05 maggio", "IVA"),
+        ["6006"] = Registry.Entry("6006", "IVA - mensile 06 giugno", "IVA"),
+        ["6007"] = Registry.Entry("6007", "IVA - mensile 07 luglio", "IVA"),
+        ["6008"] = Registry.Entry("6008", "IVA - mensile 08 agosto", "IVA"),
+        ["6009"] = Registry.Entry("6009", "IVA - mensile 09 settembre", "IVA"),
+        ["6010"] = Registry.Entry("6010", "IVA - mensile 10 ottobre", "IVA"),
+        ["6011"] = Registry.Entry("6011", "IVA - mensile 11 novembre", "IVA"),
+        ["6012"] = Registry.Entry("6012", "IVA - mensile 12 dicembre", "IVA"),
+        ["1001"] = Registry.Entry("1001", "Ritenute - lavoro dipendente", "Ritenute"),
     };
-
-    private static LookupKey Entry(string code, string description, string category)
-    {
-        return new LookupKey(code, description, 0, null, 0, DateTime.MinValue, category);
-    }
 }
 
 internal static class KeyValueMap

@@ -421,15 +421,7 @@ internal sealed partial class DateRangeDialog : Form
 		else
 		{
 			OrderSummary summary = new ScheduleBuilder(criteria.DueDate, criteria.PaymentDate).Build(criteria, status);
-			TradeRecord sanction = summary.Records[0];
-			lines.Add($"Giorni di ritardo: {summary.Days}");
-			lines.Add($"{sanction.Name}: {sanction.Rate.ToString("0.###", culture)}% di {summary.Principal.ToString("N2", culture)} = {summary.Penalty.ToString("N2", culture)}");
-			lines.Add("Interessi legali:");
-			foreach (TradeRecord row in summary.Records.Skip(1))
-			{
-				lines.Add($"  {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}: {row.Days} giorni al {row.Rate.ToString("0.00", culture)}% = {row.Amount.ToString("N2", culture)}");
-			}
-			lines.Add($"Totale interessi: {summary.Interest.ToString("N2", culture)}");
+			lines.AddRange(ScheduleBuilder.Describe(summary, culture));
 			lines.Add($"Totale da versare: {summary.Total.ToString("N2", culture)} (codice tributo F24 {criteria.TaxCode})");
 			total = summary.Total;
 		}
@@ -574,6 +566,26 @@ internal sealed partial class ScheduleBuilder
 	}
 
 	/// <summary>
+	/// The outcome as the windows show it: days late, the sanction, the interest rows and their total.
+	/// </summary>
+	internal static List<string> Describe(OrderSummary summary, CultureInfo culture)
+	{
+		TradeRecord sanction = summary.Records[0];
+		List<string> lines = new List<string>
+		{
+			$"Giorni di ritardo: {summary.Days}",
+			$"{sanction.Name}: {sanction.Rate.ToString("0.###", culture)}% di {summary.Principal.ToString("N2", culture)} = {summary.Penalty.ToString("N2", culture)}",
+			"Interessi legali:"
+		};
+		foreach (TradeRecord row in summary.Records.Skip(1))
+		{
+			lines.Add($"  {row.StartDate:dd/MM/yyyy} - {row.EndDate:dd/MM/yyyy}: {row.Days} giorni al {row.Rate.ToString("0.00", culture)}% = {row.Amount.ToString("N2", culture)}");
+		}
+		lines.Add($"Totale interessi: {summary.Interest.ToString("N2", culture)}");
+		return lines;
+	}
+
+	/// <summary>
 	/// The sanction is 30% of the tax for violations up to 31/08/2024 and 25% after, halved within
 	/// 90 days and cut to 1/15 a day within 14. Paying of one's own accord reduces the halved or full
 	/// sanction by how long after the due date the payment comes; a PVC already served allows 1/5.
@@ -635,7 +647,7 @@ internal static class Registry
 		["TASI aree fabbricabili"] = Entry("3960", "TASI - aree fabbricabili", "TASI"),
 	};
 
-	private static LookupKey Entry(string code, string description, string category)
+	internal static LookupKey Entry(string code, string description, string category)
 	{
 		return new LookupKey(code, description, 0, null, 0, DateTime.MinValue, category);
 	}
