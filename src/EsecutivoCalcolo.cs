@@ -271,9 +271,9 @@ internal sealed partial class DateRangeForm : Form
 
     /// <summary>
     /// Checks the inputs and marks the wrong ones with the reason, or computes the late payment
-    /// and writes it out. The causale picks the sanction rule in the order of ProcedureStatus; the
-    /// 30% check box cuts the base by 30%, the other one runs the calculation from 1 July of the
-    /// year to two months after the payment.
+    /// and writes it out. The causale is told in the outcome; the sanction follows the ordinary
+    /// bands. The 30% check box cuts the base by 30%, the other one runs the calculation from 1 July
+    /// of the year to two months after the payment.
     /// </summary>
     private void RefreshPreview()
     {
@@ -307,7 +307,7 @@ internal sealed partial class DateRangeForm : Form
         Shipment request = new(key?.GetCode() ?? item.ToString().Split(' ')[0], this.amount, paid, this.startDate, payment,
             new DateTime(year, 7, 1), null, null, this.thirtyCheck.Checked, this.methodCheck.Checked, false)
         {
-            Schedule = new ScheduleWindow((ProcedureStatus)this.sanctionCombo.SelectedIndex,
+            Schedule = new ScheduleWindow(ProcedureStatus.None,
                 this.restartPicker.Checked ? this.restartPicker.Value.Date : null,
                 this.resumptionPicker.Checked ? this.resumptionPicker.Value.Date : null, false, false),
             Note = key?.Item2 ?? item.ToString()

@@ -29,6 +29,9 @@ public class DateRangeFormTests
         Assert.Contains("IRPEF - saldo (codice 4001)", preview);
         Assert.Contains("Giorni di ritardo: 62", preview);
         Assert.Contains("1/9 (entro 90 giorni): 1,667% di 1.750,00 = 29,17", preview);
+        // The causale is no procedure state: another one keeps the ordinary band.
+        TestSupport.Field<ComboBox>(form, "sanctionCombo").SelectedIndex = 1;
+        Assert.Equal(preview.Split('\n')[4], Preview(form).Split('\n')[4]);
         Assert.Contains("17/07/2024 - 16/09/2024: 62 giorni al 2,50% = 7,43", preview);
         Assert.True(TestSupport.Button(form, "Apri file Excel (zaz)").Enabled);
 
@@ -41,26 +44,6 @@ public class DateRangeFormTests
         TestSupport.Field<DateTimePicker>(form, "paymentPicker").Value = new DateTime(2024, 7, 15);
         Assert.Empty(Preview(form));
         Assert.Contains("16/07/2024", TestSupport.Field<Label>(form, "statusLabel").Text);
-    }
-
-    [Theory]
-    [InlineData(0, "ridotta 1/9")]
-    [InlineData(1, "ridotta 1/5 (dopo PVC)")]
-    [InlineData(4, "")]
-    public void TheCausalePicksTheSanctionRule(int causale, string band)
-    {
-        using DateRangeForm form = Open(2500m, new DateTime(2024, 7, 16), new DateTime(2024, 9, 16));
-        TestSupport.Field<ComboBox>(form, "sanctionCombo").SelectedIndex = causale;
-        if (band.Length == 0)
-        {
-            Assert.Empty(Preview(form));
-            Assert.Contains("precluso", TestSupport.Field<Label>(form, "frameworkNoticeLabel").Text);
-            Assert.False(TestSupport.Button(form, "Apri file Excel (zaz)").Enabled);
-        }
-        else
-        {
-            Assert.Contains(band, Preview(form));
-        }
     }
 
     [Theory]
