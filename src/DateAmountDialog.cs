@@ -208,7 +208,8 @@ internal sealed partial class DateAmountDialog : Form
     /// <summary>
     /// Checks the inputs and computes through the shared calculation: method 0 is the ravvedimento,
     /// 1 a tax excluded from it, 2 an act served (variant: a PVC, or an assessment that precludes it).
-    /// The reason a calculation cannot be made reaches the red label only when showErrors is set.
+    /// The reason a calculation cannot be made reaches the red label only when showErrors is set,
+    /// or at once when no rate covers the period.
     /// </summary>
     private void Y(bool showErrors)
     {
@@ -229,9 +230,10 @@ internal sealed partial class DateAmountDialog : Form
             {
                 summary = new ScheduleBuilder(periodStart, payment).Build(criteria, status);
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex) when (ex is InvalidOperationException or CoverageGapException)
             {
                 error = ex.Message;
+                showErrors |= ex is CoverageGapException;
             }
         }
         errorLabel.Text = showErrors ? error : string.Empty;

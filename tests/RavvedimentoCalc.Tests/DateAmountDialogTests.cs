@@ -1,11 +1,11 @@
 public class DateAmountDialogTests
 {
     // The code input left empty gives the mode with three methods and an editable payment date.
-    private static DateAmountDialog Open()
+    private static DateAmountDialog Open(int startYear = 2024)
     {
         using MainForm main = new MainForm();
         main.codeBox.Text = "";
-        main.startPicker.Value = new DateTime(2024, 1, 1);
+        main.startPicker.Value = new DateTime(startYear, 1, 1);
         main.endPicker.Value = new DateTime(2024, 3, 31);
         DateAmountDialog dialog = new DateAmountDialog(main.codeBox.Text, 800m, main.startPicker.Value, main.endPicker.Value);
         dialog.Show();
@@ -45,6 +45,15 @@ public class DateAmountDialogTests
         Confirm(dialog).PerformClick();
         Assert.Equal(DialogResult.OK, dialog.DialogResult);
         Assert.Equal(new FlagSet(null, true, true, false, false, null), TestSupport.Field<FlagSet>(dialog, "options"));
+    }
+
+    [Fact]
+    public void ADueDateBeforeTheRateTableIsToldOnFirstShow()
+    {
+        using DateAmountDialog dialog = Open(1985);
+        Assert.StartsWith("Nessun tasso copre il periodo dal 03/01/1985", TestSupport.Field<Label>(dialog, "errorLabel").Text);
+        Assert.Empty(Output(dialog));
+        Assert.False(Confirm(dialog).Enabled);
     }
 
     [Theory]

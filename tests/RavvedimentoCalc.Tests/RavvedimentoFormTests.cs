@@ -74,6 +74,17 @@ public class RavvedimentoFormTests
         Assert.NotNull(TestSupport.Field<TextBox>(again, "cbm").Parent);
     }
 
+    [Fact]
+    public void ADueDateBeforeTheRateTableIsToldUntilMended()
+    {
+        using RavvedimentoForm form = Open("T4", new DateTime(1985, 3, 1), new DateTime(2025, 4, 15));
+        Assert.StartsWith("Nessun tasso copre il periodo dal 02/03/1985", TestSupport.Field<Label>(form, "ccj").Text);
+        Assert.False(TestSupport.Button(form, "Genera nota PDF").Enabled);
+        TestSupport.Field<DateTimePicker>(form, "cbu").Value = new DateTime(2024, 12, 16);
+        Assert.Contains("Giorni di ritardo: 120", TestSupport.Field<TextBox>(form, "cci").Text);
+        Assert.True(TestSupport.Button(form, "Genera nota PDF").Enabled);
+    }
+
     [Theory]
     [InlineData("abc", 2025, 5, 16)]
     [InlineData("1000", 2024, 12, 31)]
