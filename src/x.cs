@@ -286,7 +286,7 @@ internal sealed partial class DateRangeDialog : Form
 		parametersLayout.Controls.Add(amnestyLabel, 0, 3);
 		// The hint spans all four columns because its text can be long.
 		parametersLayout.SetColumnSpan(amnestyLabel, 4);
-		dueDatePicker.Value = paymentDate;
+		dueDatePicker.Value = dueDate;
 		// Both pickers are filled before their ValueChanged handlers are attached further down, so
 		// this setup triggers no recalculation. A picker stays unchecked when no deadline exists
 		// for that year.
@@ -378,7 +378,7 @@ internal sealed partial class DateRangeDialog : Form
 		updating = true;
 		nameTextBox.Text = "Saldo";
 		dueDatePicker.Checked = false;
-		dueDatePicker.Value = paymentDate;
+		dueDatePicker.Value = dueDate;
 		foreach (CheckBox checkBox in new CheckBox[3] { genericExtensionCheckBox, localExtensionCheckBox, codeListedCheckBox })
 		{
 			checkBox.Checked = true;

@@ -14,6 +14,7 @@ public class ScheduleTests
         main.endPicker.Value = new DateTime(2025, 4, 15);
         using DateRangeDialog dialog = new DateRangeDialog(main.codeBox.Text, 1000m, main.startPicker.Value, main.endPicker.Value);
         dialog.Show();
+        Assert.Equal(new DateTime(2024, 12, 16), TestSupport.Field<DateTimePicker>(dialog, "dueDatePicker").Value);
         TestSupport.Button(dialog, "Calcola").PerformClick();
         string output = TestSupport.Field<TextBox>(dialog, "outputTextBox").Text;
         Assert.Contains("Giorni di ritardo: 120", output);
@@ -29,6 +30,7 @@ public class ScheduleTests
 
         TestSupport.Button(dialog, "Reset..").PerformClick();
         Assert.Equal("Saldo", TestSupport.Field<TextBox>(dialog, "nameTextBox").Text);
+        Assert.Equal(new DateTime(2024, 12, 16), TestSupport.Field<DateTimePicker>(dialog, "dueDatePicker").Value);
         Assert.True(TestSupport.Button(dialog, "Calcola").Enabled);
 
         TestSupport.Field<ComboBox>(dialog, "modeComboBox").SelectedIndex = 3;
