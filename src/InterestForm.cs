@@ -153,14 +153,18 @@ public sealed partial class InterestForm : Form
             throw new CoverageGapException(covered, end);
         }
 
+        // Days already accrued by an earlier span are not accrued again by an overlapping one.
+        DateTime accrued = start;
         foreach (RateSpan span in ordered)
         {
-            DateTime from = span.From > start ? span.From : start;
+            DateTime from = span.From > accrued ? span.From : accrued;
             DateTime to = span.To < end ? span.To : end;
             if (to < from)
             {
                 continue;
             }
+
+            accrued = to.AddDays(1d);
 
             DateTime cursor = from;
             while (cursor <= to)
@@ -171,7 +175,7 @@ public sealed partial class InterestForm : Form
 
                 int days = useDayCount
                     ? DaysBetween(cursor, segmentEnd)
-                    : Math.Max(0, (int)(segmentEnd - cursor).TotalDays);
+                    : Math.Max(0, (int)(segmentEnd - cursor).TotalDays + (cursor > start ? 1 : 0));
 
                 if (days > 0)
                 {
