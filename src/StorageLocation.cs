@@ -25,7 +25,7 @@ internal sealed class StorageLocation
   /// Records the consent (or its refusal) to the document of the given version and text as a
   /// TermsReceipt in cache.dat, protected for the current user with Entropy.
   /// </summary>
-  internal void afi(bool accepted, string documentVersion, string text)
+  internal void RecordConsent(bool accepted, string documentVersion, string text)
   {
     RavvedimentoCalc.TermsReceipt receipt = new(1, Application.ProductName, documentVersion,
       Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))), _clock(), Application.ProductVersion,

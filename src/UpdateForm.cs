@@ -53,7 +53,7 @@ internal sealed partial class UpdateForm : Form
         Height = 36
     };
     /// <summary>
-    /// Polls every 15 s. It is started only while a request is pending and stopped once bvk()
+    /// Polls every 15 s. It is started only while a request is pending and stopped once IsLicensed()
     /// reports true or the request is reset.
     /// </summary>
     private readonly System.Windows.Forms.Timer _pollTimer = new()
@@ -73,7 +73,7 @@ internal sealed partial class UpdateForm : Form
     private bool _busy;
     private bool _releaseAvailable;
     private bool _closed;
-    private bool _stateFlag;
+    private bool _licensed;
 
     internal UpdateForm(ActivationClient client = null) : this(client, new StorageLocation(null, null)) { }
 
@@ -102,10 +102,10 @@ internal sealed partial class UpdateForm : Form
         grid.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
         AddRow(new Label { Name = TextLookup.bmz(1156061468), AutoSize = true, Font = new Font(Font, FontStyle.Bold), Text = $"{TextLookup.bmz(1156061481)}" });
         AddRow(new Label { Name = TextLookup.bmz(1156061668), AutoSize = true, Text = $"{TextLookup.bmz(1156061694)}" });
-        _versionLabel.Text = MessageText.brd();
+        _versionLabel.Text = MessageText.LicenseStatus();
         AddRow(_versionLabel);
         AddRow(new Label { Name = TextLookup.bmz(1156061699), AutoSize = true, Text = $"{TextLookup.bmz(1156061727)}" });
-        AddRow(VersionPanel.ajy(this));
+        AddRow(VersionPanel.Create(this));
         AddRow(_consentCheckBox);
         _statusLabel.Text = $"{TextLookup.bmz(1156062109)}";
         AddRow(_statusLabel);
@@ -146,42 +146,42 @@ internal sealed partial class UpdateForm : Form
             _consentCheckBox.Size = new Size(width, textSize.Height + 8);
         }
 
-        _consentCheckBox.CheckedChanged += bvk;
-        cuy();
+        _consentCheckBox.CheckedChanged += OnConsentOrClosed;
+        UpdateButtons();
         Shown += OnShown;
         _requestButton.Click += RequestButton_Click;
         _verifyButton.Click += VerifyButton_Click;
         _pollTimer.Tick += PollTimer_Tick;
         _resetButton.Click += ResetButton_Click;
-        FormClosed += bvk;
+        FormClosed += OnConsentOrClosed;
     }
 
     /// <summary>
     /// The consent box and the closing of the form: a tick changes which buttons are on; closing
     /// stops the polling.
     /// </summary>
-    private void bvk(object sender, EventArgs e)
+    private void OnConsentOrClosed(object sender, EventArgs e)
     {
         if (e is FormClosedEventArgs)
             _pollTimer.Stop();
         else
-            cuy();
+            UpdateButtons();
     }
 
     /// <summary>
     /// True once a licence has arrived.
     /// </summary>
-    private bool bvk() => _stateFlag;
+    private bool IsLicensed() => _licensed;
 
-    private void bvk(bool licensed) => _stateFlag = licensed;
+    private void SetLicensed(bool licensed) => _licensed = licensed;
 
     /// <summary>
     /// Nothing runs while busy or once licensed. A new request needs the consent box ticked, a
     /// pending one can be sent again or reset; verify is always there.
     /// </summary>
-    private void cuy()
+    private void UpdateButtons()
     {
-        bool idle = !_busy && !bvk();
+        bool idle = !_busy && !IsLicensed();
         bool pending = _client.HasStoredLicense();
         _consentCheckBox.Enabled = idle && !pending;
         _requestButton.Enabled = idle && (pending || _consentCheckBox.Checked);
@@ -192,7 +192,7 @@ internal sealed partial class UpdateForm : Form
     /// <summary>
     /// Releases what the form owns, once: the cancellation source and a client it created.
     /// </summary>
-    private void cvb()
+    private void ReleaseOwned()
     {
         if (_closed)
             return;
@@ -204,14 +204,14 @@ internal sealed partial class UpdateForm : Form
 
     protected override void Dispose(bool disposing)
     {
-        // When an operation is still running, cvb() is left to that operation's finally block,
+        // When an operation is still running, ReleaseOwned() is left to that operation's finally block,
         // which calls it once IsDisposed is true.
         if (disposing && !_closed)
         {
             _pollTimer.Dispose();
             _cancellation.Cancel();
             if (!_busy)
-                cvb();
+                ReleaseOwned();
         }
 
         base.Dispose(disposing);
@@ -248,7 +248,7 @@ internal sealed partial class UpdateForm : Form
             return;
 
         _busy = true;
-        cuy();
+        UpdateButtons();
         try
         {
             ReleaseInfo release = await _client.CheckServerAsync(_cancellation.Token);
@@ -268,9 +268,9 @@ internal sealed partial class UpdateForm : Form
         {
             _busy = false;
             if (IsDisposed)
-                cvb();
+                ReleaseOwned();
             else
-                cuy();
+                UpdateButtons();
         }
 
         // The initial check runs only when _client.HasStoredLicense() is true and the form is still
@@ -282,11 +282,11 @@ internal sealed partial class UpdateForm : Form
 
     private async Task ResetRequestAsync()
     {
-        if (_busy || bvk())
+        if (_busy || IsLicensed())
             return;
 
         _busy = true;
-        cuy();
+        UpdateButtons();
         try
         {
             await _client.ReleaseDeviceAsync(_cancellation.Token);
@@ -305,15 +305,15 @@ internal sealed partial class UpdateForm : Form
         {
             _busy = false;
             if (IsDisposed)
-                cvb();
+                ReleaseOwned();
             else
-                cuy();
+                UpdateButtons();
         }
     }
 
     private async Task CheckAccessAsync(bool requestNew)
     {
-        if (_busy || bvk())
+        if (_busy || IsLicensed())
             return;
 
         // A new request needs the consent box ticked, and the storage write must succeed first; if
@@ -328,7 +328,7 @@ internal sealed partial class UpdateForm : Form
 
             try
             {
-                _storage.afi(true, TextLookup.bmz(1156056618), MessageText.bre());
+                _storage.RecordConsent(true, TextLookup.bmz(1156056618), MessageText.ConsentText());
             }
             catch (Exception exception) when (exception is not OutOfMemoryException)
             {
@@ -338,7 +338,7 @@ internal sealed partial class UpdateForm : Form
         }
 
         _busy = true;
-        cuy();
+        UpdateButtons();
         try
         {
             Attachment result = requestNew
@@ -347,19 +347,19 @@ internal sealed partial class UpdateForm : Form
             if (IsDisposed)
                 return;
             _statusLabel.Text = result.Message;
-            bvk(result.Success);
+            SetLicensed(result.Success);
             if (result.Link is not null)
                 Process.Start(new ProcessStartInfo(result.Link.AbsoluteUri) { UseShellExecute = true });
 
-            if (bvk())
+            if (IsLicensed())
             {
                 _pollTimer.Stop();
                 _statusLabel.ForeColor = Color.DarkGreen;
-                _versionLabel.Text = MessageText.brd();
+                _versionLabel.Text = MessageText.LicenseStatus();
             }
             else if (_client.HasStoredLicense())
             {
-                // Polling continues while bvk() is false and the client still reports
+                // Polling continues while IsLicensed() is false and the client still reports
                 // HasStoredLicense().
                 _pollTimer.Start();
             }
@@ -381,9 +381,9 @@ internal sealed partial class UpdateForm : Form
         {
             _busy = false;
             if (IsDisposed)
-                cvb();
+                ReleaseOwned();
             else
-                cuy();
+                UpdateButtons();
         }
     }
 }
@@ -394,7 +394,7 @@ internal static class MessageText
     /// The licence status line: until when the stored licence holds on this device, or that there
     /// is none.
     /// </summary>
-    internal static string brd()
+    internal static string LicenseStatus()
     {
         CounterKey key = LicenseManager.CheckLicense(LicenseManager.LoadActivationToken(), LicenseManager.GetDeviceHash(), false);
         return key.IsValid()
@@ -405,7 +405,7 @@ internal static class MessageText
     /// <summary>
     /// The text the user consents to with the box, recorded with the consent.
     /// </summary>
-    internal static string bre()
+    internal static string ConsentText()
     {
         return "Acconsento all'invio dell'identificativo di questo dispositivo al server delle licenze per la richiesta di accesso.";
     }
@@ -416,7 +416,7 @@ internal static class VersionPanel
     /// <summary>
     /// The program version and this device's identifier, as sent to the licence server.
     /// </summary>
-    internal static Control ajy(Form owner)
+    internal static Control Create(Form owner)
     {
         return new Label { AutoSize = true, Text = $"Versione: {owner.ProductVersion}\r\nDispositivo: {LicenseManager.GetDeviceHash()}" };
     }
