@@ -25,6 +25,6 @@ static class FormattingHelpers
 	/// </summary>
 	internal static DateTime DueDateForYear(int year)
 	{
-		return dt.ano(new DateTime(year, 6, year < 2020 ? 16 : 30));
+		return Holidays.NextWorkingDay(new DateTime(year, 6, year < 2020 ? 16 : 30));
 	}
 }

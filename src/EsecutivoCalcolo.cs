@@ -96,21 +96,20 @@ internal sealed partial class DateRangeForm : Form
         layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
         layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 68));
         layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 36));
-        TableLayoutControlCollection tlp = layout.Controls;
         Label notice = new()
         {
             Dock = DockStyle.Fill,
             Text =
                 $"La somma delle quote dovute in decorrenza di PEC ({amount:0.00} €) e l’acconto con scadenza {start:dd/MM/yyyy} non valgono come versamento tempestivo del debito caratteristico del {end:dd/MM/yyyy}. Se la nuova rata non è stata pagata, l’accesso resta ravvedimento operoso; il conteggio è conforme all’Agenzia solo con resistente SOLE24H2R."
         };
-        tlp.Add(notice, 0, 0);
+        layout.Controls.Add(notice, 0, 0);
 
         // Items mix plain strings with LookupKey entries, so readers of SelectedItem must handle
         // both types. Index 0 is this fixed entry.
         this.operationCombo.Items.Add("33 Acconto per UPO - pagamento tardivo versato nel mese in corso");
-        foreach (LookupKey kv in gf.bay.Values.OrderBy(h => h.Item3).ThenBy(h => h.Item2))
+        foreach (LookupKey operation in OperationCatalog.ByCode.Values.OrderBy(h => h.Category).ThenBy(h => h.Description))
         {
-            this.operationCombo.Items.Add(kv);
+            this.operationCombo.Items.Add(operation);
         }
         this.operationCombo.Items.Add("1 Imposte sostitutive - ravvedimento");
         this.operationCombo.SelectedIndex = 0;
@@ -136,7 +135,7 @@ internal sealed partial class DateRangeForm : Form
         }
         Label operLbl = new() { Text = "Tributo / operazione", AutoSize = true };
         head.Controls.Add(operLbl, 0, 0);
-        head.Controls.Add(this.errorHighlighter.asn(this.operationCombo, operLbl), 1, 0);
+        head.Controls.Add(this.errorHighlighter.Frame(this.operationCombo, operLbl), 1, 0);
         head.Controls.Add(new Label { Text = "Causale tardivo", AutoSize = true }, 0, 1);
         head.Controls.Add(this.sanctionCombo, 1, 1);
         head.Controls.Add(new Label { Text = "Importo versato (€)", AutoSize = true }, 0, 2);
@@ -146,15 +145,15 @@ internal sealed partial class DateRangeForm : Form
         head.Controls.Add(new Label { Text = "Riferimento / anno", AutoSize = true }, 0, 3);
         head.Controls.Add(this.resumptionPicker, 1, 3);
         head.Controls.Add(new Label { Text = "Versamento esatto", AutoSize = true }, 0, 4);
-        // Defaults the payment date to 30 days after start, before dt.ano is applied. For example,
-        // a start of 10/03 gives 09/04.
-        this.paymentPicker.Value = dt.ano(start.AddDays(30));
+        // Defaults the payment date to 30 days after start, before Holidays.NextWorkingDay is applied.
+        // For example, a start of 10/03 gives 09/04.
+        this.paymentPicker.Value = Holidays.NextWorkingDay(start.AddDays(30));
         head.Controls.Add(this.paymentPicker, 1, 4);
         layout.Controls.Add(head, 0, 1);
 
         Label yearLbl = new() { Text = "Anno di imposta / anno di riferimento", AutoSize = true };
         head.Controls.Add(yearLbl, 0, 5);
-        head.Controls.Add(this.errorHighlighter.asn(this.yearBox, yearLbl), 1, 5);
+        head.Controls.Add(this.errorHighlighter.Frame(this.yearBox, yearLbl), 1, 5);
         layout.Controls.Add(this.statusLabel, 0, 2);
         // A height of 0 in MaximumSize leaves height unbounded, so only the width of these long
         // texts is capped, at 850 px.
@@ -193,7 +192,7 @@ internal sealed partial class DateRangeForm : Form
             (string, string) file = files[i];
             LinkLabel fileLink = new()
             { Text = file.Item1, AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
-            fileLink.LinkClicked += (_, _) => ControlTreeExtensions.ayc(file.Item2);
+            fileLink.LinkClicked += (_, _) => ControlTreeExtensions.OpenFile(file.Item2);
             links.Controls.Add(fileLink);
         }
         layout.Controls.Add(this.previewBox, 0, 7);
@@ -214,11 +213,11 @@ internal sealed partial class DateRangeForm : Form
         this.operationCombo.SelectedIndexChanged += this.OnOperationChanged;
         this.sanctionCombo.SelectedIndexChanged += this.OnSanctionChanged;
         this.yearBox.TextChanged += this.OnYearChanged;
-        foreach (Control extender in new Control[]
+        foreach (Control input in new Control[]
         {
             this.operationCombo, this.yearBox, this.sanctionBox, this.restartPicker, this.resumptionPicker, this.paymentPicker, this.thirtyCheck, this.methodCheck, this.aliquoteCombo,
         })
-            this.errorHighlighter.asn(extender);
+            this.errorHighlighter.Watch(input);
 
         // LoadDefaults and RefreshPreview run last, after every control is created, placed and
         // wired.
@@ -310,7 +309,7 @@ internal sealed partial class DateRangeForm : Form
             Schedule = new ScheduleWindow(ProcedureStatus.None,
                 this.restartPicker.Checked ? this.restartPicker.Value.Date : null,
                 this.resumptionPicker.Checked ? this.resumptionPicker.Value.Date : null, false, false),
-            Note = key?.Item2 ?? item.ToString()
+            Note = key?.Description ?? item.ToString()
         };
         decimal share = request.FirstFlag ? 0.7m : 1m;
         DateTime due = request.SecondFlag ? request.ReferenceDate : request.DueDate;
@@ -357,16 +356,16 @@ internal sealed partial class DateRangeForm : Form
             ? this.previewBox.Lines.Select(l => "\"" + l.Replace("\"", "\"\"") + "\"")
             : this.previewBox.Lines.Select(l => WebUtility.HtmlEncode(l) + "<br>");
         File.WriteAllLines(path, lines, Encoding.UTF8);
-        ControlTreeExtensions.ayc(path);
+        ControlTreeExtensions.OpenFile(path);
     }
 }
 
 /// <summary>
 /// The operations the parametric window lists, by F24 tax code.
 /// </summary>
-internal static class gf
+internal static class OperationCatalog
 {
-    internal static readonly IReadOnlyDictionary<string, LookupKey> bay = new Dictionary<string, LookupKey>
+    internal static readonly IReadOnlyDictionary<string, LookupKey> ByCode = new Dictionary<string, LookupKey>
     {
         ["4001"] = Registry.Entry("4001", "IRPEF - saldo", "IRPEF"),
         ["4033"] = Registry.Entry("4033", "IRPEF - primo acconto", "IRPEF"),

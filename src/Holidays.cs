@@ -13,7 +13,7 @@ internal static class Holidays
         {
             return null;
         }
-        return dt.ano(new DateTime(year + 1, 6, 30));
+        return NextWorkingDay(new DateTime(year + 1, 6, 30));
     }
 
     internal static bool IsHoliday(DateTime date)
@@ -21,6 +21,19 @@ internal static class Holidays
         DateTime easterMonday = Easter(date.Year).AddDays(1);
         return date.Date == easterMonday
             || (date.Month, date.Day) is (1, 1) or (1, 6) or (4, 25) or (5, 1) or (6, 2) or (8, 15) or (11, 1) or (12, 8) or (12, 25) or (12, 26);
+    }
+
+    /// <summary>
+    /// A due date on a Saturday, Sunday or national holiday moves to the next working day.
+    /// </summary>
+    internal static DateTime NextWorkingDay(DateTime date)
+    {
+        DateTime day = date.Date;
+        while (day.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday || IsHoliday(day))
+        {
+            day = day.AddDays(1);
+        }
+        return day;
     }
 
     /// <summary>
@@ -33,21 +46,5 @@ internal static class Holidays
         int i = c / 4, k = c % 4, l = (32 + 2 * e + 2 * i - h - k) % 7, m = (a + 11 * h + 22 * l) / 451;
         int month = (h + l - 7 * m + 114) / 31, day = (h + l - 7 * m + 114) % 31 + 1;
         return new DateTime(year, month, day);
-    }
-}
-
-internal static partial class dt
-{
-    /// <summary>
-    /// A due date on a Saturday, Sunday or national holiday moves to the next working day.
-    /// </summary>
-    internal static DateTime ano(DateTime date)
-    {
-        DateTime day = date.Date;
-        while (day.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday || Holidays.IsHoliday(day))
-        {
-            day = day.AddDays(1);
-        }
-        return day;
     }
 }

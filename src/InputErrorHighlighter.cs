@@ -23,7 +23,7 @@ internal sealed partial class InputErrorHighlighter : IDisposable {
     /// Places the control in a frame with room for its error badge and returns the frame; the
     /// caption label turns red with the frame while the control holds an error.
     /// </summary>
-    internal Control asn(Control control, Label label) {
+    internal Control Frame(Control control, Label label) {
         Panel panel = new() { Size = new Size(control.Width + 24, control.Height + 4), Margin = control.Margin };
         control.Location = new Point(2, 2);
         panel.Controls.Add(control);
@@ -35,7 +35,7 @@ internal sealed partial class InputErrorHighlighter : IDisposable {
     /// <summary>
     /// Watches the control and calls back whenever the user changes it.
     /// </summary>
-    internal void asn(Control control) {
+    internal void Watch(Control control) {
         EventHandler changed = (_, _) => this.onStateChanged();
         switch (control) {
             case CheckBox box: box.CheckedChanged += changed; break;

@@ -51,7 +51,7 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
 
     public override string ToString()
     {
-        return GetCode() + TextLookup.bmz(1156150939) + Item2;
+        return GetCode() + TextLookup.bmz(1156150939) + Description;
     }
 
     public static bool operator !=(LookupKey? left, LookupKey? right)
@@ -72,9 +72,9 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
         // 0. String hashes are randomized per process in .NET, so these values must never be
         // stored or compared across runs.
         const int factor = -1521134295;
-        // cev seeds the hash to match the cev check in Equals, which keeps equal keys at equal
-        // hashes.
-        int hash = EqualityComparer<Type>.Default.GetHashCode(cev);
+        // EqualityContract seeds the hash to match its check in Equals, which keeps equal keys at
+        // equal hashes.
+        int hash = EqualityComparer<Type>.Default.GetHashCode(EqualityContract);
         hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(code);
         hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(description);
         hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(year);
@@ -101,7 +101,7 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
         {
             return true;
         }
-        if (other is null || cev != other.cev)
+        if (other is null || EqualityContract != other.EqualityContract)
         {
             return false;
         }
@@ -123,14 +123,14 @@ internal sealed partial class LookupKey : IEquatable<LookupKey>
     /// <summary>
     /// Only keys of exactly this type compare equal.
     /// </summary>
-    private Type cev => typeof(LookupKey);
+    private Type EqualityContract => typeof(LookupKey);
 
     /// <summary>
     /// The F24 tax code.
     /// </summary>
     internal string GetCode() => code;
 
-    internal string Item2 => description;
+    internal string Description => description;
 
-    internal string Item3 => category;
+    internal string Category => category;
 }

@@ -47,7 +47,7 @@ static class ControlTreeExtensions
 	/// Opens a file with the program the system associates with it; a missing file, or one that
 	/// cannot be opened here, is told to the user.
 	/// </summary>
-	internal static void ayc(string path)
+	internal static void OpenFile(string path)
 	{
 		if (!File.Exists(path))
 		{

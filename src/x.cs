@@ -526,7 +526,7 @@ internal sealed partial class ScheduleBuilder
 	internal void SetDueDate(DateTime value)
 	{
 		// A due date on a holiday moves to the next working day.
-		dueDate = dt.ano(value.Date);
+		dueDate = Holidays.NextWorkingDay(value.Date);
 	}
 
 	internal void SetPaymentDate(DateTime value)
@@ -546,7 +546,7 @@ internal sealed partial class ScheduleBuilder
 		}
 		DateTime payment = paymentDate ?? throw new InvalidOperationException("Data di versamento mancante.");
 		// An extension granted by a general or local act moves the due date.
-		DateTime due = criteria.ExtendedDueDate.HasValue && (criteria.GenericExtension || criteria.LocalExtension) ? dt.ano(criteria.ExtendedDueDate.Value.Date) : dueDate;
+		DateTime due = criteria.ExtendedDueDate.HasValue && (criteria.GenericExtension || criteria.LocalExtension) ? Holidays.NextWorkingDay(criteria.ExtendedDueDate.Value.Date) : dueDate;
 		decimal principal = Math.Max(0m, criteria.TaxAmount - criteria.PaidAmount);
 		int days = Math.Max(0, (payment - due).Days);
 		(decimal rate, string band) = SanctionRate(due, payment, days, status, criteria.Excluded);

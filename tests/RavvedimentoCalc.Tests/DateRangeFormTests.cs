@@ -7,7 +7,7 @@ public class DateRangeFormTests
     {
         DateRangeForm form = new DateRangeForm(amount, start, end);
         form.Show();
-        TestSupport.Field<ComboBox>(form, "operationCombo").SelectedItem = gf.bay["4001"];
+        TestSupport.Field<ComboBox>(form, "operationCombo").SelectedItem = OperationCatalog.ByCode["4001"];
         TestSupport.Field<DateTimePicker>(form, "paymentPicker").Value = new DateTime(2024, 9, 16);
         TestSupport.Field<CheckBox>(form, "methodCheck").Checked = false;
         return form;
@@ -75,7 +75,7 @@ public class DateRangeFormTests
         LookupKey key = new LookupKey("4001", "IRPEF - saldo", 0, null, 0, DateTime.MinValue, "IRPEF");
         ConstructorInfo copy = typeof(LookupKey).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(LookupKey) }, null);
         LookupKey copied = (LookupKey)copy.Invoke(new object[] { key });
-        Assert.True(key == copied && key.Equals((object)copied) && gf.bay["4001"] == key);
+        Assert.True(key == copied && key.Equals((object)copied) && OperationCatalog.ByCode["4001"] == key);
         Assert.Equal(key.GetHashCode(), copied.GetHashCode());
         Assert.True(key != new LookupKey("4001", "IRPEF - saldo", 0, 1, 0, DateTime.MinValue, "IRPEF"));
         Assert.False(key == null || null == key || key.Equals("4001"));
