@@ -319,7 +319,7 @@ internal sealed partial class InputForm : Form
             return;
         }
         // One segment per legal interest row: the tax type, the yearly rate and the spread.
-        var segments = _summaries.SelectMany(Rows).Select(row => new LookupKey3(_taxType.Text, row.Rate, _spreadType.Text)).ToList();
+        var segments = _summaries.SelectMany(Rows).Select(row => new InterestSegment(_taxType.Text, row.Rate, _spreadType.Text)).ToList();
         _result = new Statement(_today, _trace.Text, _taxType.Text, segments, _total) { Criteria = _summaries[0].Criteria, Title = _reference.Text, Description = _breakdown.Text, Remarks = _notes.Text };
         DialogResult = DialogResult.OK;
         Close();

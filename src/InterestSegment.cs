@@ -2,7 +2,7 @@
 /// Record equality compares all three fields, with ordinal, case-sensitive comparison for the
 /// strings.
 /// </summary>
-internal sealed record LookupKey3(
+internal sealed record InterestSegment(
     string TaxType,
     decimal AnnualRate,
     string Spread);

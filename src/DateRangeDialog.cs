@@ -37,7 +37,7 @@ internal static class ServiceEndpoints
 	internal static readonly Uri BaseUri = new Uri("https://www.ilsole24ore.com/art/");
 }
 
-internal sealed record Statement(DateTime DecisionDate, string SourceText, string DetectedPath, IReadOnlyList<LookupKey3> Segments, decimal TotaleDovuto)
+internal sealed record Statement(DateTime DecisionDate, string SourceText, string DetectedPath, IReadOnlyList<InterestSegment> Segments, decimal TotaleDovuto)
 {
 	public SearchCriteria Criteria { get; init; }
 
