@@ -3,8 +3,8 @@ using System;
 /// <summary>
 /// Billing period.
 /// </summary>
-internal sealed record BillingPeriod(DateTime DataVersamento, DateTime DataScadenza,
-    decimal SanzioneRidotta, string FonteData,
+internal sealed record BillingPeriod(DateTime DataInizio, DateTime DataFine,
+    decimal Tasso, string FonteData,
     string FonteImporto);
 
 /// <summary>

@@ -9,7 +9,7 @@ internal static class Holidays
     /// </summary>
     internal static DateTime? GetDeadline(int year)
     {
-        if (year < 2012 || year > RateSchedule.Bands[RateSchedule.Bands.Count - 1].DataScadenza.Year)
+        if (year < 2012 || year > RateSchedule.Bands[RateSchedule.Bands.Count - 1].DataFine.Year)
         {
             return null;
         }

@@ -344,6 +344,6 @@ internal sealed partial class InputForm : Form
 
     private void RatesWorkflow_LinkClicked(object? sender, LinkLabelLinkClickedEventArgs e)
     {
-        MessageBox.Show(this, "Tassi di interesse legale in uso:" + Environment.NewLine + string.Join(Environment.NewLine, RateSchedule.Bands.Select(b => $"{b.DataVersamento:dd/MM/yyyy} - {b.DataScadenza:dd/MM/yyyy}: {b.SanzioneRidotta}%")), Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        MessageBox.Show(this, "Tassi di interesse legale in uso:" + Environment.NewLine + string.Join(Environment.NewLine, RateSchedule.Bands.Select(b => $"{b.DataInizio:dd/MM/yyyy} - {b.DataFine:dd/MM/yyyy}: {b.Tasso}%")), Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 }

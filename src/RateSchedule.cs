@@ -55,6 +55,6 @@ internal static partial class RateSchedule
     /// </summary>
     internal static List<RateSpan> Spans()
     {
-        return Bands.Select(band => new RateSpan { From = band.DataVersamento, To = band.DataScadenza, AnnualRate = band.SanzioneRidotta }).ToList();
+        return Bands.Select(band => new RateSpan { From = band.DataInizio, To = band.DataFine, AnnualRate = band.Tasso }).ToList();
     }
 }
