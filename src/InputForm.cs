@@ -186,7 +186,7 @@ internal sealed partial class InputForm : Form
         _dueC.ValueChanged += DueC_ValueChanged;
         _year.ValueChanged += Year_ValueChanged;
         // The theme is applied last so it reaches every control added above.
-        Configure();
+        Recompute();
         ControlTreeExtensions.ApplyAccessibilityTheme(this);
     }
 
@@ -238,7 +238,7 @@ internal sealed partial class InputForm : Form
     /// total. Fills the breakdown, the trace and the info line, and enables OK only when the inputs
     /// are valid.
     /// </summary>
-    private void Configure()
+    private void Recompute()
     {
         var culture = System.Globalization.CultureInfo.GetCultureInfo("it-IT");
         TextBox[] boxes = [_amount, _increase, _sanction, _waitingFee, _search, _other, _adjustment];
@@ -313,7 +313,7 @@ internal sealed partial class InputForm : Form
     private void Ok_Click(object? sender, EventArgs e)
     {
         // A picker's check box changes no value under Mono, so the inputs are read again first.
-        Configure();
+        Recompute();
         if (!_ok.Enabled)
         {
             return;
@@ -325,13 +325,13 @@ internal sealed partial class InputForm : Form
         Close();
     }
 
-    private void Combo_SelectedIndexChanged(object? sender, EventArgs e) => Configure();
+    private void Combo_SelectedIndexChanged(object? sender, EventArgs e) => Recompute();
 
-    private void Box_CheckedChanged(object? sender, EventArgs e) => Configure();
+    private void Box_CheckedChanged(object? sender, EventArgs e) => Recompute();
 
-    private void Text_TextChanged(object? sender, EventArgs e) => Configure();
+    private void Text_TextChanged(object? sender, EventArgs e) => Recompute();
 
-    private void Date_ValueChanged(object? sender, EventArgs e) => Configure();
+    private void Date_ValueChanged(object? sender, EventArgs e) => Recompute();
 
     private void DueC_ValueChanged(object? sender, EventArgs e) => _payC.Value = _dueC.Value.Date.AddDays(1);
 

@@ -181,7 +181,7 @@ public sealed partial class InterestForm : Form
                 {
                     // Always divides by 365, even in leap years: 1000 at 5% for 30 days gives
                     // 4.109589.
-                    decimal interest = principal * (span.AnnualRate / 100m) * ((decimal)days / 365m);
+                    decimal interest = principal * (span.AnnualRate / 100m) * (days / 365m);
                     yield return new InterestAccrual
                     {
                         From = cursor,
