@@ -12,26 +12,26 @@ internal sealed partial class UpdateForm : Form
     /// True only when this form created the client itself rather than receiving one.
     /// </summary>
     private readonly bool _ownsClient;
-    private readonly System.Windows.Forms.Label _statusLabel = new()
+    private readonly Label _statusLabel = new()
     {
         Name = TextLookup.bmz(1156056950),
         AutoSize = true,
         Dock = DockStyle.Top,
         ForeColor = Color.DarkBlue
     };
-    private readonly System.Windows.Forms.Label _versionLabel = new()
+    private readonly Label _versionLabel = new()
     {
         Name = TextLookup.bmz(1156056835),
         AutoSize = true,
         Dock = DockStyle.Top
     };
-    private readonly System.Windows.Forms.CheckBox _consentCheckBox = new()
+    private readonly CheckBox _consentCheckBox = new()
     {
         Name = TextLookup.bmz(1156056856),
         Text = TextLookup.bmz(1156056884),
         AutoSize = false
     };
-    private readonly System.Windows.Forms.Button _requestButton = new()
+    private readonly Button _requestButton = new()
     {
         Name = TextLookup.bmz(1156061195),
         Text = TextLookup.bmz(1156061211),
@@ -39,14 +39,14 @@ internal sealed partial class UpdateForm : Form
         Height = 36,
         Enabled = false
     };
-    private readonly System.Windows.Forms.Button _verifyButton = new()
+    private readonly Button _verifyButton = new()
     {
         Name = TextLookup.bmz(1156061232),
         Text = TextLookup.bmz(1156061390),
         Width = 180,
         Height = 36
     };
-    private readonly System.Windows.Forms.Button _resetButton = new()
+    private readonly Button _resetButton = new()
     {
         Text = TextLookup.bmz(1156061415),
         Width = 240,
@@ -128,7 +128,7 @@ internal sealed partial class UpdateForm : Form
 
         // Appends one auto-sized row and places the control in it, so the order of the calls is
         // the display order.
-        void AddRow(System.Windows.Forms.Control control)
+        void AddRow(Control control)
         {
             grid.RowCount++;
             grid.RowStyles.Add(new RowStyle());

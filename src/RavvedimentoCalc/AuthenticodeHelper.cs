@@ -11,7 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 internal static class AuthenticodeHelper
 {
     [DllImport("wintrust.dll", EntryPoint = "WinVerifyTrust", ExactSpelling = true, CharSet = CharSet.Unicode)]
-    private static extern int WinVerifyTrust(nint hwnd, ref Guid actionId, ref AuthenticodeHelper.TrustData data);
+    private static extern int WinVerifyTrust(nint hwnd, ref Guid actionId, ref TrustData data);
 
     /// <summary>
     /// Verifica la firma del file e restituisce l'impronta SHA-256 (maiuscola, come
@@ -20,12 +20,12 @@ internal static class AuthenticodeHelper
     /// </summary>
     internal static string ComputeSignerKeyHash(string filePath)
     {
-        var fileInfo = new AuthenticodeHelper.TrustFileInfo { StructSize = (uint)Marshal.SizeOf<AuthenticodeHelper.TrustFileInfo>(), FilePath = filePath };
-        var fileInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf<AuthenticodeHelper.TrustFileInfo>());
+        var fileInfo = new TrustFileInfo { StructSize = (uint)Marshal.SizeOf<TrustFileInfo>(), FilePath = filePath };
+        var fileInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf<TrustFileInfo>());
         try {
             Marshal.StructureToPtr(fileInfo, fileInfoPointer, false);
-            var trustData = new AuthenticodeHelper.TrustData {
-                StructSize = (uint)Marshal.SizeOf<AuthenticodeHelper.TrustData>(),
+            var trustData = new TrustData {
+                StructSize = (uint)Marshal.SizeOf<TrustData>(),
                 UiChoice = 2, // WTD_UI_NONE: nessuna finestra, l'utente è già dentro l'applicazione
                 RevocationChecks = 1, // WTD_REVOKE_WHOLECHAIN
                 UnionChoice = 1, // WTD_CHOICE_FILE
@@ -45,7 +45,7 @@ internal static class AuthenticodeHelper
         } finally {
             // DestroyStructure frees the path string marshalled by StructureToPtr, so it must run
             // before FreeHGlobal releases the block.
-            Marshal.DestroyStructure<AuthenticodeHelper.TrustFileInfo>(fileInfoPointer);
+            Marshal.DestroyStructure<TrustFileInfo>(fileInfoPointer);
             Marshal.FreeHGlobal(fileInfoPointer);
         }
     }
