@@ -53,8 +53,8 @@ internal sealed partial class UpdateForm : Form
         Height = 36
     };
     /// <summary>
-    /// Polls every 15 s. It is started only while a request is pending and stopped once IsLicensed()
-    /// reports true or the request is reset.
+    /// Polls every 15 s. It is started only while a request is pending and stopped once
+    /// IsLicensed() reports true or the request is reset.
     /// </summary>
     private readonly System.Windows.Forms.Timer _pollTimer = new()
     {
@@ -204,8 +204,8 @@ internal sealed partial class UpdateForm : Form
 
     protected override void Dispose(bool disposing)
     {
-        // When an operation is still running, ReleaseOwned() is left to that operation's finally block,
-        // which calls it once IsDisposed is true.
+        // When an operation is still running, ReleaseOwned() is left to that operation's finally
+        // block, which calls it once IsDisposed is true.
         if (disposing && !_closed)
         {
             _pollTimer.Dispose();
