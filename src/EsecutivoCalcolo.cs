@@ -179,7 +179,7 @@ internal sealed partial class DateRangeForm : Form
         { Text = "Torna alla pagina HTML", AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
         modello.LinkClicked += this.OnOpenWorkbook;
         links.Controls.Add(modello);
-        (string, string)[] files =
+        (string Caption, string Path)[] files =
             [
                 ("Modello precedente: ", "da/03.fillable (907 KB)"),
                 ("Modello precedente: ", "da/01.fillable (296 KB)")
@@ -189,10 +189,10 @@ internal sealed partial class DateRangeForm : Form
         // array.
         for (int i = 0; i < files.Length; i++)
         {
-            (string, string) file = files[i];
+            (string Caption, string Path) file = files[i];
             LinkLabel fileLink = new()
-            { Text = file.Item1, AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
-            fileLink.LinkClicked += (_, _) => ControlTreeExtensions.OpenFile(file.Item2);
+            { Text = file.Caption, AutoSize = true, Margin = new Padding(12, 7, 0, 0) };
+            fileLink.LinkClicked += (_, _) => ControlTreeExtensions.OpenFile(file.Path);
             links.Controls.Add(fileLink);
         }
         layout.Controls.Add(this.previewBox, 0, 7);
