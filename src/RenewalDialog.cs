@@ -13,7 +13,7 @@ internal sealed partial class RenewalDialog : Form
     private readonly TextBox _protocolField;
     private readonly NumericUpDown _sanctionYearPicker;
     private readonly ComboBox _sanctionPicker;
-    private readonly TextBox _linePicker;
+    private readonly TextBox _lineField;
     private readonly CheckBox _auctionedCheckBox;
     private readonly DateTimePicker _paymentDatePicker;
     private readonly CheckBox _taxRowCheckBox;
@@ -39,7 +39,7 @@ internal sealed partial class RenewalDialog : Form
         _protocolField = new TextBox { MaxLength = 4, CharacterCasing = CharacterCasing.Upper, Width = 90 };
         _sanctionYearPicker = new NumericUpDown { Minimum = 1, Maximum = 999, Value = 1, Width = 90 };
         _sanctionPicker = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 210 };
-        _linePicker = new TextBox { Text = "2", Width = 100 };
+        _lineField = new TextBox { Text = "2", Width = 100 };
         _auctionedCheckBox = new CheckBox { Text = "Interessi su imposte riscosse a mezzo della riscossione a titolo definitivo (ruoli)", AutoSize = true };
         // Starts unchecked, meaning no payment date has been chosen yet.
         _paymentDatePicker = new DateTimePicker { Format = DateTimePickerFormat.Short, ShowCheckBox = true, Checked = false, Width = 140 };
@@ -117,7 +117,7 @@ internal sealed partial class RenewalDialog : Form
         grid.Controls.Add(new Label { Text = "Istituto", AutoSize = true }, 2, 1);
         grid.Controls.Add(_sanctionPicker, 3, 1);
         grid.Controls.Add(new Label { Text = "Rigo Debiti", AutoSize = true }, 0, 2);
-        grid.Controls.Add(_linePicker, 1, 2);
+        grid.Controls.Add(_lineField, 1, 2);
         grid.Controls.Add(new Label { Text = "Data versamento", AutoSize = true }, 2, 2);
         grid.Controls.Add(_paymentDatePicker, 3, 2);
         layout.Controls.Add(grid, 0, 1);
@@ -173,13 +173,13 @@ internal sealed partial class RenewalDialog : Form
         Controls.Add(layout);
         // The year picker gets two ValueChanged handlers. ButtonsDisable runs first because it is
         // subscribed first.
-        foreach (var month in new[] { _yearPicker, _sanctionYearPicker })
+        foreach (var picker in new[] { _yearPicker, _sanctionYearPicker })
         {
-            month.ValueChanged += ButtonsDisable;
+            picker.ValueChanged += ButtonsDisable;
         }
         _yearPicker.ValueChanged += YearPickerValueChanged;
         _protocolField.TextChanged += ProtocolChanged;
-        _linePicker.TextChanged += LineChanged;
+        _lineField.TextChanged += LineChanged;
         _paymentDatePicker.ValueChanged += PaymentChanged;
         foreach (var toggle in new[] { _taxRowCheckBox, _creditRowCheckBox, _studyRowCheckBox, _interestRowCheckBox, _auctionedCheckBox })
         {
@@ -204,7 +204,7 @@ internal sealed partial class RenewalDialog : Form
         var payment = _paymentDatePicker.Value.Date;
         _error.Text = !_paymentDatePicker.Checked ? "Scegliere la data di versamento."
             : payment < _minDate || payment > _maxDate ? $"La data di versamento deve essere tra il {_minDate:dd/MM/yyyy} e il {_maxDate:dd/MM/yyyy}."
-            : !int.TryParse(_linePicker.Text, out _) ? "Il rigo debiti deve essere un numero."
+            : !int.TryParse(_lineField.Text, out _) ? "Il rigo debiti deve essere un numero."
             : _protocolField.Text.Length > 4 ? "Il protocollo ha al massimo quattro caratteri."
             : string.Empty;
         if (_error.Text.Length > 0)
@@ -226,7 +226,7 @@ internal sealed partial class RenewalDialog : Form
         var it = CultureInfo.GetCultureInfo("it-IT");
         var lines = new List<string>
         {
-            $"Prospetto {_id} | protocollo {_protocolField.Text} | rigo {_linePicker.Text} | anno sanzione {_sanctionYearPicker.Value} | {_sanctionPicker.Text}",
+            $"Prospetto {_id} | protocollo {_protocolField.Text} | rigo {_lineField.Text} | anno sanzione {_sanctionYearPicker.Value} | {_sanctionPicker.Text}",
             $"Violazione {_yearPicker.Value}: scadenza {criteria.DueDate:dd/MM/yyyy}, versamento {payment:dd/MM/yyyy}, {full.Days} giorni di ritardo"
         };
         if (_taxRowCheckBox.Checked)

@@ -59,7 +59,7 @@ public class RenewalDialogTests
     public void InvalidInputsAreRefusedWithTheReason(string payment, string line, string protocol, string reason)
     {
         using RenewalDialog dialog = Open(payment.Length == 0 ? null : DateTime.Parse(payment));
-        TestSupport.Field<TextBox>(dialog, "_linePicker").Text = line;
+        TestSupport.Field<TextBox>(dialog, "_lineField").Text = line;
         TestSupport.Field<TextBox>(dialog, "_protocolField").Text = protocol;
         Assert.Null(Load(dialog));
         Assert.Contains(reason, TestSupport.Field<Label>(dialog, "_error").Text);
